@@ -106,7 +106,7 @@ namespace BELNONIA
         public RegParam()
         {
             // Two-entry Disable/Enable lists map to a single bit. SetReg with three arguments
-            // gives only the bit position, with no field width.
+            // gives only the bit position; the field width then defaults to 1.
             afe_opcr_dsad0_en_ = new CbCollection()
             {
                 new CbEntry("Disable", 0),

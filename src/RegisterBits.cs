@@ -88,7 +88,7 @@ namespace BELNONIA
       return collection_.GetEnumerator();
     }
 
-    public void SetReg(uint addr, uint access_size, Int32 bit_pos, Int32 bit_width, RegBits.RegType type = RegBits.RegType.nml, uint sync_addr = 0)
+    public void SetReg(uint addr, uint access_size, Int32 bit_pos, Int32 bit_width = 1, RegBits.RegType type = RegBits.RegType.nml, uint sync_addr = 0)
     {
       regbits_.SetReg(addr, access_size, bit_pos, bit_width, type, sync_addr);
     }
@@ -126,7 +126,7 @@ namespace BELNONIA
 
     public RegBits regbits_ = new RegBits();
 
-    public void SetReg(uint addr, uint access_size, Int32 bit_pos, Int32 bit_width, RegBits.RegType type = RegBits.RegType.nml, uint sync_addr = 0)
+    public void SetReg(uint addr, uint access_size, Int32 bit_pos, Int32 bit_width = 1, RegBits.RegType type = RegBits.RegType.nml, uint sync_addr = 0)
     {
       regbits_.SetReg(addr, access_size, bit_pos, bit_width, type, sync_addr);
     }

@@ -9,6 +9,8 @@ namespace BELNONIA
     /// </summary>
     public class Rx23reg
     {
+        public const uint DSAD_MAX = 2;     // converters DSAD0, DSAD1
+        public const uint MAX_CH_NO = 6;    // channels per converter
         public Reg16 afe_opcr = new Reg16();
         public Reg16 afe_vbosr = new Reg16();
         public Reg32 afe_tc0r = new Reg32();

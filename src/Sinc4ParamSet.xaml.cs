@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DSAD3_Basic;
-using DSAD3_App.reg;
 
 namespace BELNONIA
 {

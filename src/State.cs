@@ -16,7 +16,7 @@ namespace BELNONIA
         public static RunState Run { get; set; }
         public static RunState RunApp { get; set; }
 
-        public enum DispStateApp { None, Connect, Run, FileOpen };
+        public enum DispStateApp { None, Connect, Run, FileOpen, Init = None };
         public static DispStateApp DispApp { get; set; }
 
         public static bool Connect { get; set; }

@@ -712,6 +712,95 @@ namespace BELNONIA
             return true;
         }
 
+        /// <summary>
+        /// The receive loop of RunExec and ApplicationRunExec. It reads frames until the stop reply
+        /// (0xa4). A frame's channel is converter * 32 + channel; for n = converter * 6 + channel,
+        /// word k of the run is stored at Channel[n / 6].sample[ch_offset[n % 6] + k] and counted
+        /// in writeSampleCount. When a channel reaches its ch_size, StopCmd is sent and FullAction
+        /// is called once, and the loop reads on until the stop reply. On each display tick the
+        /// channel's count is handed to the view through its updateAction. A 0xa8 frame is the
+        /// echo of a command value sent during the run. Returns false, after sending StopCmd, when
+        /// a frame could not be read.
+        /// </summary>
+        internal bool ReceiveSamples(SampleDataCh[] Channel, Action UpdateSndCmdBtn)
+        {
+            byte[] RxData = new byte[256];
+            bool full = false;
+            bool res = true;
+
+            timerReadTimeout.Stop();
+            if (TransmissionTimeout > 2000)
+            {
+                timerReadTimeout.Interval = TimeSpan.FromMilliseconds(TransmissionTimeout);
+            }
+
+            while (true)
+            {
+                TokenSource?.Token.ThrowIfCancellationRequested();
+
+                if (!ReadTransmission(out uint ch, out int len, RxData, out bool stopRes, out bool commandValueRes))
+                {
+                    StopCmd();
+                    res = false;
+                    break;
+                }
+                if (stopRes)
+                {
+                    break;
+                }
+                if (commandValueRes)
+                {
+                    timerCmdTimeout.Stop();
+                    if (BitConverter.ToSingle(RxData, 0) == commandValue)
+                    {
+                        State.SndCmd = false;
+                        if (UpdateSndCmdBtn != null)
+                        {
+                            Dispatcher.FromThread(callerThread)?.InvokeAsync(UpdateSndCmdBtn);
+                        }
+                    }
+                    continue;
+                }
+
+                // Frames of a channel that has no room in this run are not part of it.
+                int n = (int)((ch / 32) * 6 + (ch % 32));
+                if ((ch % 32 >= 6) || (n >= 12) || (Channel[n / 6].ch_size[n % 6] == 0))
+                {
+                    continue;
+                }
+                SampleDataCh c = Channel[n / 6];
+                int i = n % 6;
+                for (int k = 0; (k < len / 4) && (c.writeSampleCount[i] < c.ch_size[i]); k++)
+                {
+                    c.sample[c.ch_offset[i] + c.writeSampleCount[i]] = BitConverter.ToUInt32(RxData, k * 4);
+                    c.writeSampleCount[i]++;
+                }
+                if ((c.writeSampleCount[i] >= c.ch_size[i]) && !full)
+                {
+                    full = true;
+                    StopCmd();
+                    Dispatcher.FromThread(callerThread)?.InvokeAsync(FullAction);
+                }
+                if (timerFlg[n])
+                {
+                    timerFlg[n] = false;
+                    c.sampleCount[i] = c.writeSampleCount[i];
+                    if (c.updateAction != null)
+                    {
+                        Dispatcher.FromThread(callerThread)?.InvokeAsync(c.updateAction);
+                    }
+                }
+            }
+
+            // The run's long wait ends here, so an empty read of the next command ends at once.
+            timerReadTimeout.Stop();
+            ReadTimeoutFlag = true;
+            // The board may still be sending after the stop reply; stale bytes are dropped so the
+            // next command's reply is read from a clean stream.
+            DiscardBuffer();
+            return res;
+        }
+
         public Task RunExec(Action StopAction, Action FullAction, Action NackAction)
         {
             State.Run = State.RunState.Run;
@@ -748,295 +837,9 @@ namespace BELNONIA
 
             ReadTask = Task.Run(() =>
             {
-                bool anyData = false;
-                byte[] RxData = new byte[256];
-                byte[] RxResData = new byte[4];
-
-                uint ch = 0;
-                int len = 0;
-                bool stopRes = false;
-                bool commandValueRes = false;
-
-                while (!anyData)
+                if (!ReceiveSamples(sampleData.Channel, null))
                 {
-                    uint samShift;
-                    if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-
-                    if (commandValueRes)
-                    {
-                        int c0, c1;
-                        c0 = len / 4;
-                        // Channels above CH5 write from slot 96 (16 * 6) onward. Each word goes to
-                        // an even slot, samShift + 2c, so word 3 of a CH6 report lands in
-                        // AppValue[102].
-                        samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                        for (int c = 0; c < c0; c++)
-                        {
-                            c1 = (int)samShift + c * 2;
-                            // 32bitデータ構成は%、10、0固定小数点Q10フォーマットで構成されている。
-                            sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                            // Any decoded value above 145 is shown as 0 rather than passed to the
-                            // display.
-                            if (sampleData.AppValue[c1 + 0] > 145)
-                            {
-                                sampleData.AppValue[c1 + 0] = 0;
-                            }
-                        }
-                        continue;
-                    }
-
-                    break;
-                }
-                anyData = false;
-                Buffer.BlockCopy(RxData, 0, RxResData, 0, 4);
-
-
-                try
-                {
-                    if (!stopRes)
-                    {
-                        sampleData.Channel[0].writeSampleCount[0] += RX23.BFR3_MAX;
-                        sampleData.Channel[0].writeSampleCount[1] += RX23.BFR3_MAX;
-                        sampleData.Channel[1].writeSampleCount[0] += RX23.BFR3_MAX;
-                        sampleData.Channel[1].writeSampleCount[1] += RX23.BFR3_MAX;
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[0].sample[0][c] = BitConverter.ToUInt32(RxData, c * 4);
-                            // The raw word is kept in sample. Bit 3 of the top byte (bit 27 of the
-                            // little-endian word) is cleared before the same word is stored again
-                            // in data. The masked copy stays in RxData, so the order of these
-                            // three lines matters.
-                            RxData[c * 4 + 3] = (byte)(RxData[c * 4 + 3] & 0xF7);
-                            sampleData.Channel[0].data[0][c] = BitConverter.ToUInt32(RxData, c * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[0].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 32) * 4);
-                            RxData[(c + 32) * 4 + 3] = (byte)(RxData[(c + 32) * 4 + 3] & 0xF7);
-                            sampleData.Channel[0].data[1][c] = BitConverter.ToUInt32(RxData, (c + 32) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[6].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 64) * 4);
-                            RxData[(c + 64) * 4 + 3] = (byte)(RxData[(c + 64) * 4 + 3] & 0xF7);
-                            sampleData.Channel[6].data[0][c] = BitConverter.ToUInt32(RxData, (c + 64) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[6].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 96) * 4);
-                            RxData[(c + 96) * 4 + 3] = (byte)(RxData[(c + 96) * 4 + 3] & 0xF7);
-                            sampleData.Channel[6].data[1][c] = BitConverter.ToUInt32(RxData, (c + 96) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[1].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 128) * 4);
-                            RxData[(c + 128) * 4 + 3] = (byte)(RxData[(c + 128) * 4 + 3] & 0xF7);
-                            sampleData.Channel[1].data[0][c] = BitConverter.ToUInt32(RxData, (c + 128) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[1].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 160) * 4);
-                            RxData[(c + 160) * 4 + 3] = (byte)(RxData[(c + 160) * 4 + 3] & 0xF7);
-                            sampleData.Channel[1].data[1][c] = BitConverter.ToUInt32(RxData, (c + 160) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[7].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 192) * 4);
-                            RxData[(c + 192) * 4 + 3] = (byte)(RxData[(c + 192) * 4 + 3] & 0xF7);
-                            sampleData.Channel[7].data[0][c] = BitConverter.ToUInt32(RxData, (c + 192) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[7].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 224) * 4);
-                            RxData[(c + 224) * 4 + 3] = (byte)(RxData[(c + 224) * 4 + 3] & 0xF7);
-                            sampleData.Channel[7].data[1][c] = BitConverter.ToUInt32(RxData, (c + 224) * 4);
-                        }
-                        anyData = true;
-                    }
-
-                    while (!anyData)
-                    {
-                        TokenSource?.Token.ThrowIfCancellationRequested();
-
-                        if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                        if (stopRes) break;
-
-                        if (commandValueRes)
-                        {
-                            int c0, c1;
-                            c0 = len / 4;
-                            uint samShift;
-                            samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                            for (int c = 0; c < c0; c++)
-                            {
-                                c1 = (int)samShift + c * 2;
-                                sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                if (sampleData.AppValue[c1 + 0] > 145)
-                                {
-                                    sampleData.AppValue[c1 + 0] = 0;
-                                }
-                            }
-                            continue;
-                        }
-
-                        break;
-                    }
-                    // This loop skips frames for other channels until a CH0 or CH6 block or a stop
-                    // reply arrives. Command-value reports that arrive in between are decoded and
-                    // do not end the loop.
-                    while ((ch != RX23.CH0) && (!stopRes))
-                    {
-                        TokenSource?.Token.ThrowIfCancellationRequested();
-
-                        if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                        if (stopRes) break;
-
-                        if (commandValueRes)
-                        {
-                            int c0, c1;
-                            c0 = len / 4;
-                            uint samShift;
-                            samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                            for (int c = 0; c < c0; c++)
-                            {
-                                c1 = (int)samShift + c * 2;
-                                sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                if (sampleData.AppValue[c1 + 0] > 145)
-                                {
-                                    sampleData.AppValue[c1 + 0] = 0;
-                                }
-                            }
-                            continue;
-                        }
-
-                        if (ch == RX23.CH0)
-                            break;
-                        else if (ch == RX23.CH6)
-                            break;
-                    }
-                    // After a stop reply, this loop drains further stop replies and command-value
-                    // reports until some other frame arrives.
-                    if (stopRes)
-                    {
-                        while (!anyData)
-                        {
-                            TokenSource?.Token.ThrowIfCancellationRequested();
-
-                            if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                            if (!stopRes) break;
-
-                            if (commandValueRes)
-                            {
-                                int c0, c1;
-                                c0 = len / 4;
-                                uint samShift;
-                                samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                                for (int c = 0; c < c0; c++)
-                                {
-                                    c1 = (int)samShift + c * 2;
-                                    sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                    if (sampleData.AppValue[c1 + 0] > 145)
-                                    {
-                                        sampleData.AppValue[c1 + 0] = 0;
-                                    }
-                                }
-                                continue;
-                            }
-
-                            break;
-                        }
-                    }
-                    // The board may still be sending after the stop reply or a completed frame.
-                    // Stale bytes are dropped so the next command's reply is read from a clean
-                    // stream.
-                    DiscardBuffer();
-
-                    if (!stopRes)
-                    {
-                        // Only CH0 and CH6 frames end the loop above without a stop, so any other
-                        // channel here is taken to be CH6.
-                        if (ch == RX23.CH0)
-                        {
-                            // The 256-byte payload holds two 32-word halves: bytes 0-127 go to
-                            // slot 0 and bytes 128-255 go to slot 1 of the channel that was
-                            // reported.
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[0].sample[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[0].data[0], 0, 128);
-                            if (appParam.Histogram)
-                            {
-                                histograms.Data[0, 0].Update((ulong)len, RxData);
-                            }
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[0].sample[1], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[0].data[1], 0, 128);
-                            if (appParam.Histogram)
-                            {
-                                histograms.Data[0, 1].Update((ulong)len, RxData.Skip(128));
-                            }
-                        }
-                        else
-                        {
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[6].sample[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[6].data[0], 0, 128);
-                            if (appParam.Histogram)
-                            {
-                                histograms.Data[1, 0].Update((ulong)len, RxData);
-                            }
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[6].sample[1], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[6].data[1], 0, 128);
-                            if (appParam.Histogram)
-                            {
-                                histograms.Data[1, 1].Update((ulong)len, RxData.Skip(128));
-                            }
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Trace.WriteLine(ex.Message);
-                    Trace.WriteLine(ex.StackTrace);
-                    // On any failure, including cancellation and timeout, the display counts are
-                    // brought level with the write counts so the UI does not wait for samples that
-                    // will never come.
-                    sampleData.Channel[0].sampleCount[0] = sampleData.Channel[0].writeSampleCount[0];
-                    sampleData.Channel[0].sampleCount[1] = sampleData.Channel[0].writeSampleCount[1];
-                    sampleData.Channel[1].sampleCount[0] = sampleData.Channel[1].writeSampleCount[0];
-                    sampleData.Channel[1].sampleCount[1] = sampleData.Channel[1].writeSampleCount[1];
-                    sampleData.Channel[2].sampleCount[0] = sampleData.Channel[2].writeSampleCount[0];
-                    sampleData.Channel[2].sampleCount[1] = sampleData.Channel[2].writeSampleCount[1];
-                    sampleData.Channel[3].sampleCount[0] = sampleData.Channel[3].writeSampleCount[0];
-                    sampleData.Channel[3].sampleCount[1] = sampleData.Channel[3].writeSampleCount[1];
-                    sampleData.Channel[4].sampleCount[0] = sampleData.Channel[4].writeSampleCount[0];
-                    sampleData.Channel[4].sampleCount[1] = sampleData.Channel[4].writeSampleCount[1];
-                    sampleData.Channel[5].sampleCount[0] = sampleData.Channel[5].writeSampleCount[0];
-                    sampleData.Channel[5].sampleCount[1] = sampleData.Channel[5].writeSampleCount[1];
-                    sampleData.Channel[6].sampleCount[0] = sampleData.Channel[6].writeSampleCount[0];
-                    sampleData.Channel[6].sampleCount[1] = sampleData.Channel[6].writeSampleCount[1];
-                    sampleData.Channel[7].sampleCount[0] = sampleData.Channel[7].writeSampleCount[0];
-                    sampleData.Channel[7].sampleCount[1] = sampleData.Channel[7].writeSampleCount[1];
-                    sampleData.Channel[8].sampleCount[0] = sampleData.Channel[8].writeSampleCount[0];
-                    sampleData.Channel[8].sampleCount[1] = sampleData.Channel[8].writeSampleCount[1];
-                    sampleData.Channel[9].sampleCount[0] = sampleData.Channel[9].writeSampleCount[0];
-                    sampleData.Channel[9].sampleCount[1] = sampleData.Channel[9].writeSampleCount[1];
-                    sampleData.Channel[10].sampleCount[0] = sampleData.Channel[10].writeSampleCount[0];
-                    sampleData.Channel[10].sampleCount[1] = sampleData.Channel[10].writeSampleCount[1];
-                    sampleData.Channel[11].sampleCount[0] = sampleData.Channel[11].writeSampleCount[0];
-                    sampleData.Channel[11].sampleCount[1] = sampleData.Channel[11].writeSampleCount[1];
-
-                    // A stop is sent only if the board has not already confirmed one, so a
-                    // finished run is not stopped a second time.
-                    if (!stopRes)
-                    {
-                        StopCmd();
-                    }
-
-                    State.Run = State.RunState.Stop;
-
-                    TokenSource?.Dispose();
-                    TokenSource = null;
-
-                    // The exception is rethrown so the task ends faulted. The continuation below
-                    // still runs, because ContinueWith fires for every outcome.
-                    throw;
+                    State.Run = State.RunState.TransmissionError;
                 }
             }, TokenSource.Token).ContinueWith(t =>
             {
@@ -1456,227 +1259,9 @@ namespace BELNONIA
 
             ReadTask = Task.Run(() =>
             {
-                bool anyData = false;
-                byte[] RxData = new byte[256];
-                byte[] RxResData = new byte[4];
-
-                uint ch = 0;
-                int len = 0;
-                bool stopRes = false;
-                bool commandValueRes = false;
-
-                while (!anyData)
+                if (!ReceiveSamples(appData.Channel, UpdateSndCmdBtn))
                 {
-                    uint samShift;
-                    if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-
-                    if (commandValueRes)
-                    {
-                        int c0, c1;
-                        c0 = len / 4;
-                        samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                        for (int c = 0; c < c0; c++)
-                        {
-                            c1 = (int)samShift + c * 2;
-                            sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                            if (sampleData.AppValue[c1 + 0] > 145)
-                            {
-                                sampleData.AppValue[c1 + 0] = 0;
-                            }
-                        }
-                        continue;
-                    }
-
-                    break;
-                }
-                anyData = false;
-                Buffer.BlockCopy(RxData, 0, RxResData, 0, 4);
-
-                try
-                {
-                    if (!stopRes)
-                    {
-                        sampleData.Channel[0].writeSampleCount[0] += RX23.BFR3_MAX;
-                        sampleData.Channel[0].writeSampleCount[1] += RX23.BFR3_MAX;
-                        sampleData.Channel[1].writeSampleCount[0] += RX23.BFR3_MAX;
-                        sampleData.Channel[1].writeSampleCount[1] += RX23.BFR3_MAX;
-
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[0].sample[0][c] = BitConverter.ToUInt32(RxData, c * 4);
-                            RxData[c * 4 + 3] = (byte)(RxData[c * 4 + 3] & 0xF7);
-                            sampleData.Channel[0].data[0][c] = BitConverter.ToUInt32(RxData, c * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[0].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 32) * 4);
-                            RxData[(c + 32) * 4 + 3] = (byte)(RxData[(c + 32) * 4 + 3] & 0xF7);
-                            sampleData.Channel[0].data[1][c] = BitConverter.ToUInt32(RxData, (c + 32) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[6].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 64) * 4);
-                            RxData[(c + 64) * 4 + 3] = (byte)(RxData[(c + 64) * 4 + 3] & 0xF7);
-                            sampleData.Channel[6].data[0][c] = BitConverter.ToUInt32(RxData, (c + 64) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[6].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 96) * 4);
-                            RxData[(c + 96) * 4 + 3] = (byte)(RxData[(c + 96) * 4 + 3] & 0xF7);
-                            sampleData.Channel[6].data[1][c] = BitConverter.ToUInt32(RxData, (c + 96) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[1].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 128) * 4);
-                            RxData[(c + 128) * 4 + 3] = (byte)(RxData[(c + 128) * 4 + 3] & 0xF7);
-                            sampleData.Channel[1].data[0][c] = BitConverter.ToUInt32(RxData, (c + 128) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[1].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 160) * 4);
-                            RxData[(c + 160) * 4 + 3] = (byte)(RxData[(c + 160) * 4 + 3] & 0xF7);
-                            sampleData.Channel[1].data[1][c] = BitConverter.ToUInt32(RxData, (c + 160) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[7].sample[0][c] = BitConverter.ToUInt32(RxData, (c + 192) * 4);
-                            RxData[(c + 192) * 4 + 3] = (byte)(RxData[(c + 192) * 4 + 3] & 0xF7);
-                            sampleData.Channel[7].data[0][c] = BitConverter.ToUInt32(RxData, (c + 192) * 4);
-                        }
-                        for (int c = 0; c < 32; c++)
-                        {
-                            sampleData.Channel[7].sample[1][c] = BitConverter.ToUInt32(RxData, (c + 224) * 4);
-                            RxData[(c + 224) * 4 + 3] = (byte)(RxData[(c + 224) * 4 + 3] & 0xF7);
-                            sampleData.Channel[7].data[1][c] = BitConverter.ToUInt32(RxData, (c + 224) * 4);
-                        }
-                        anyData = true;
-                    }
-
-                    while (!anyData)
-                    {
-                        TokenSource?.Token.ThrowIfCancellationRequested();
-
-                        if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                        if (stopRes) break;
-
-                        if (commandValueRes)
-                        {
-                            int c0, c1;
-                            c0 = len / 4;
-                            uint samShift;
-                            samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                            for (int c = 0; c < c0; c++)
-                            {
-                                c1 = (int)samShift + c * 2;
-                                sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                if (sampleData.AppValue[c1 + 0] > 145)
-                                {
-                                    sampleData.AppValue[c1 + 0] = 0;
-                                }
-                            }
-                            continue;
-                        }
-
-                        break;
-                    }
-                    while ((ch != RX23.CH0) && (!stopRes))
-                    {
-                        TokenSource?.Token.ThrowIfCancellationRequested();
-
-                        if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                        if (stopRes) break;
-
-                        if (commandValueRes)
-                        {
-                            int c0, c1;
-                            c0 = len / 4;
-                            uint samShift;
-                            samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                            for (int c = 0; c < c0; c++)
-                            {
-                                c1 = (int)samShift + c * 2;
-                                sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                if (sampleData.AppValue[c1 + 0] > 145)
-                                {
-                                    sampleData.AppValue[c1 + 0] = 0;
-                                }
-                            }
-                            continue;
-                        }
-
-                        if (ch == RX23.CH0) break;
-                        else if (ch == RX23.CH6) break;
-
-                    }
-                    if (stopRes)
-                    {
-                        while (!anyData)
-                        {
-                            TokenSource?.Token.ThrowIfCancellationRequested();
-
-                            if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes)) return;
-                            if (!stopRes) break;
-
-                            if (commandValueRes)
-                            {
-                                int c0, c1;
-                                c0 = len / 4;
-                                uint samShift;
-                                samShift = (ch > RX23.CH5) ? (uint)16 * 6 : 0;
-                                for (int c = 0; c < c0; c++)
-                                {
-                                    c1 = (int)samShift + c * 2;
-                                    sampleData.AppValue[c1 + 0] = BitConverter.ToInt32(RxData, c * 4) < 0 ? (float)BitConverter.ToInt32(RxData, c * 4) / 1023 : (float)BitConverter.ToInt32(RxData, c * 4) / 1024;
-                                    if (sampleData.AppValue[c1 + 0] > 145)
-                                    {
-                                        sampleData.AppValue[c1 + 0] = 0;
-                                    }
-                                }
-                                continue;
-                            }
-
-                            break;
-                        }
-                    }
-                    DiscardBuffer();
-
-                    if (!stopRes)
-                    {
-                        if (ch == RX23.CH0)
-                        {
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[0].sample[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[0].data[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[0].sample[1], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[0].data[1], 0, 128);
-                        }
-                        else
-                        {
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[6].sample[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 0, sampleData.Channel[6].data[0], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[6].sample[1], 0, 128);
-                            Buffer.BlockCopy(RxData, 128, sampleData.Channel[6].data[1], 0, 128);
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Trace.WriteLine(ex.Message);
-                    Trace.WriteLine(ex.StackTrace);
-                    for (int index = 0; index < 12; index++)
-                    {
-                        uint sCh = (uint)index / 6;
-                        uint sIndex = (uint)index % 6;
-                        sampleData.Channel[sCh].sampleCount[sIndex] = sampleData.Channel[sCh].writeSampleCount[sIndex];
-                    }
-                    if (!stopRes)
-                    {
-                        StopCmd();
-                    }
-
-                    State.RunApp = State.RunState.Stop;
-
-                    TokenSource?.Dispose();
-                    TokenSource = null;
+                    State.RunApp = State.RunState.TransmissionError;
                 }
             }, TokenSource.Token).ContinueWith(t =>
             {

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BELNONIA.Setup;
-using DSADLib;
 
 namespace BELNONIA
 {
@@ -29,7 +27,7 @@ namespace BELNONIA
         /// Holds the twelve channel checkboxes in flat order: index = converter * MAX_CH_NO +
         /// channel, so DSAD1.ch0 is index 6.
         /// </summary>
-        public CheckBox[] chkCh = new CheckBox[BELNONIA.Setup.Rx23reg.DSAD_MAX * Rx23reg.MAX_CH_NO];
+        public CheckBox[] chkCh = new CheckBox[BELNONIA.Rx23reg.DSAD_MAX * Rx23reg.MAX_CH_NO];
         private WaveCtrl waveCtrl = null;
         private SampleData sampleData = null;
 
@@ -494,7 +492,7 @@ namespace BELNONIA
             // Clearing the items can raise SelectionChanged with index -1, which the handler
             // ignores.
             cmbADCNo.Items.Clear();
-            for (chNo = 0; chNo < BELNONIA.Setup.Rx23reg.MAX_CH_NO * BELNONIA.Setup.Rx23reg.DSAD_MAX; chNo++)
+            for (chNo = 0; chNo < BELNONIA.Rx23reg.MAX_CH_NO * BELNONIA.Rx23reg.DSAD_MAX; chNo++)
             {
                 //セットチェック
                 if (State.CanDSADCh_Waveform[chNo] == true)
