@@ -113,7 +113,7 @@ namespace BELNONIA
             StopCmd();
         }
 
-        bool ReadTimeoutFlag;
+        bool ReadTimeoutFlag = true;
         /// <summary>
         /// Read only acts on this flag after a read returns zero bytes, so the timer just allows
         /// the next empty read to end the wait.
@@ -746,6 +746,9 @@ namespace BELNONIA
                 }
                 if (stopRes)
                 {
+                    // The board may still be sending after the stop reply; stale bytes are
+                    // dropped so the next command's reply is read from a clean stream.
+                    DiscardBuffer();
                     break;
                 }
                 if (commandValueRes)
@@ -795,9 +798,6 @@ namespace BELNONIA
             // The run's long wait ends here, so an empty read of the next command ends at once.
             timerReadTimeout.Stop();
             ReadTimeoutFlag = true;
-            // The board may still be sending after the stop reply; stale bytes are dropped so the
-            // next command's reply is read from a clean stream.
-            DiscardBuffer();
             return res;
         }
 
@@ -939,8 +939,11 @@ namespace BELNONIA
         {
             State.Run = State.RunState.Run;
             Thread th = Thread.CurrentThread;
+            // A refused Run ends the sampling at once, so the wizard reports it and closes.
             if (!Task.Run(() => { return RunCmd(); }).Result)
             {
+                State.Run = State.RunState.Stop;
+                System.Windows.Threading.Dispatcher.FromThread(th).BeginInvoke(endFunc, false);
                 return null;
             }
 
@@ -986,6 +989,9 @@ namespace BELNONIA
                 {
                     if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes))
                     {
+                        // Reset before the callback: the wizard's Cancel waits on the UI thread
+                        // for the state to leave Run.
+                        State.Run = State.RunState.Stop;
                         System.Windows.Threading.Dispatcher.FromThread(th).Invoke(endFunc, false);
                         return;
                     }
@@ -1008,6 +1014,7 @@ namespace BELNONIA
 
                         if (!ReadTransmission(out ch, out len, RxData, out stopRes, out commandValueRes))
                         {
+                            State.Run = State.RunState.Stop;
                             System.Windows.Threading.Dispatcher.FromThread(th).Invoke(endFunc, false);
                             return;
                         }
@@ -1024,6 +1031,9 @@ namespace BELNONIA
                 // run left in Run state by a failure is reset to Stop.
                 TokenSource.Dispose();
                 TokenSource = null;
+                // The long wait of the sampling is over, so an empty read ends the next wait.
+                timerReadTimeout.Stop();
+                ReadTimeoutFlag = true;
                 if (State.Run == State.RunState.Run)
                 {
                     State.Run = State.RunState.Stop;
