@@ -221,62 +221,7 @@ namespace BELNONIA
                 waveFormTab.WaveParamSet.UpdateCounter();
                 waveFormTab.UpdateChkCHCtrl();
                 histogramTab.HistogramParamSet.UpdateCH_DropDownList();
-                // For each of the six channels of both converters, the reference voltage is
-                // derived from its reference-select field: 0 uses AVCC0, 1 uses 2.5 V when the
-                // internal reference is enabled (0 otherwise), 2 and 3 use the REF0 and REF1 pin
-                // differences. For example, REF1P 3.0 and REF1N 0.5 give 2.5.
-                for (int i = 0; i < 6; i++)
-                {
-                    switch (regParam.afe_ds0CHisr_rsel_2_3_[i].sel_)
-                    {
-                        case 0:
-                            regParam.dsad0CH_vref[i] = regParam.avcc0_;
-                            break;
-                        case 1:
-                            if (regParam.afe_opcr_vrefen_.sel_ == 1)
-                            {
-                                regParam.dsad0CH_vref[i] = 2.5;
-                            }
-                            else
-                            {
-                                regParam.dsad0CH_vref[i] = 0;
-                            }
-                            break;
-                        case 2:
-                            regParam.dsad0CH_vref[i] = regParam.ref0p_ - regParam.ref0n_;
-                            break;
-                        case 3:
-                            regParam.dsad0CH_vref[i] = regParam.ref1p_ - regParam.ref1n_;
-                            break;
-                    }
-                    switch (regParam.afe_ds1CHisr_rsel_2_3_[i].sel_)
-                    {
-                        case 0:
-                            regParam.dsad1CH_vref[i] = regParam.avcc0_;
-                            // Here continue moves to the next channel, because this switch is the
-                            // last statement in the loop body.
-                            continue;
-                        case 1:
-                            if (regParam.afe_opcr_vrefen_.sel_ == 1)
-                            {
-                                regParam.dsad1CH_vref[i] = 2.5;
-                                continue;
-                            }
-                            else
-                            {
-                                regParam.dsad1CH_vref[i] = 0;
-                                continue;
-                            }
-                        case 2:
-                            regParam.dsad1CH_vref[i] = regParam.ref0p_ - regParam.ref0n_;
-                            continue;
-                        case 3:
-                            regParam.dsad1CH_vref[i] = regParam.ref1p_ - regParam.ref1n_;
-                            continue;
-                        default:
-                            continue;
-                    }
-                }
+                regParam.UpdateVRef();
 
                 // Views are redrawn only after every vref has been computed, because they read
                 // those values.

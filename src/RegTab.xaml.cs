@@ -148,6 +148,7 @@ namespace BELNONIA
 				System.Diagnostics.Trace.WriteLine(ex.StackTrace);
 				MessageBox.Show("Register Write Fail");
 				((MainWindow)Application.Current.MainWindow).DisConnect();
+				return;
 			}
 
 			// After a write the registers are read back so the view shows what the board holds,

@@ -241,10 +241,15 @@ namespace BELNONIA
 
         /// <summary>
         /// Copies every stored selection from regParam into the controls. The per-channel fields
-        /// use the channel selected now for each converter.
+        /// use the channel selected now for each converter. The handlers stay quiet while the
+        /// controls are loaded, as in the constructor, so no rule reads a neighbour not loaded
+        /// yet; the caller then runs UpdateView once.
         /// </summary>
         public void Param2View()
         {
+            bool complete = g_MainWindow.InitializeComplete;
+            g_MainWindow.InitializeComplete = false;
+
             //-----------------------------
             // OPCR
             //-----------------------------
@@ -417,6 +422,7 @@ namespace BELNONIA
             CK_DSAD1_CH4.IsChecked = !((regParam.dsad1_mr_chen_.val_ & (1 << 12)) > 0);
             CK_DSAD1_CH5.IsChecked = !((regParam.dsad1_mr_chen_.val_ & (1 << 13)) > 0);
 
+            g_MainWindow.InitializeComplete = complete;
         }
 
         #region//周辺回路・電圧基準設定
@@ -1467,7 +1473,8 @@ namespace BELNONIA
             //----------------------------
             //レジスタにない値
             //----------------------------
-            // VREF0,VREF1値を更新
+            // VREF0,VREF1値を更新 (all twelve channels, then the two shown)
+            regParam.UpdateVRef();
             UpdateVRefDSAD0();
             UpdateVRefDSAD1();
 
@@ -1597,6 +1604,11 @@ namespace BELNONIA
             // channel.
             if (regParam != null)
             {
+                // The channel's fields are loaded with the handlers quiet, as Param2View does,
+                // then one UpdateView applies the rules to the whole channel.
+                bool complete = g_MainWindow.InitializeComplete;
+                g_MainWindow.InitializeComplete = false;
+
                 //チップ内部温度を選択しているのか
                 if (regParam.afe_ds0CHisr_tempsen[dsad0_sel_ch].sel_ == 1)
                 {
@@ -1614,9 +1626,13 @@ namespace BELNONIA
                 CB_DSAD0_MR0_SDF.SelectedIndex = regParam.dsad0_mrCH_sdf_[dsad0_sel_ch].sel_;
                 CB_AFE_DS00ISR_RSEL_0.SelectedIndex = regParam.afe_ds0CHisr_rsel_0_[dsad0_sel_ch].sel_;
                 CB_AFE_DS00ISR_RSEL_1.SelectedIndex = regParam.afe_ds0CHisr_rsel_1_[dsad0_sel_ch].sel_;
-                // RSEL_2_3 is set after RSEL_0 and RSEL_1. Its handler then runs UpdateCB, which
-                // can zero the two lower fields when the reference is AVCC0 or REFOUT.
                 CB_AFE_DS00ISR_RSEL_2_3.SelectedIndex = regParam.afe_ds0CHisr_rsel_2_3_[dsad0_sel_ch].sel_;
+
+                g_MainWindow.InitializeComplete = complete;
+                if (complete)
+                {
+                    UpdateView();
+                }
                 UpdateVRefDSAD0();
 
                 //ツールチップ更新
@@ -1633,7 +1649,7 @@ namespace BELNONIA
 
                 regTab.RegVal.UpdataValDsad0(dsad0_sel_ch);
 
-                // TEMPS_Ctrl is applied again after the load, because loading the fields ran
+                // TEMPS_Ctrl is applied again after the load, because the UpdateView after it ran
                 // UpdateCB, which enabled the controls again.
                 if (CB_AFE_DS00ISR_PSEL.SelectedIndex == 14)
                 {
@@ -1656,6 +1672,9 @@ namespace BELNONIA
 
             if (regParam != null)
             {
+                bool complete = g_MainWindow.InitializeComplete;
+                g_MainWindow.InitializeComplete = false;
+
                 CB_AFE_DS10ISR_PSEL.SelectedIndex = regParam.afe_ds1CHisr_psel_[dsad1_sel_ch].sel_;
                 CB_AFE_DS10ISR_NSEL.SelectedIndex = regParam.afe_ds1CHisr_nsel_[dsad1_sel_ch].sel_;
                 CB_DSAD1_CR0_GAIN.SelectedIndex = regParam.dsad1_crCH_gain_[dsad1_sel_ch].sel_;
@@ -1665,6 +1684,12 @@ namespace BELNONIA
                 CB_AFE_DS10ISR_RSEL_0.SelectedIndex = regParam.afe_ds1CHisr_rsel_0_[dsad1_sel_ch].sel_;
                 CB_AFE_DS10ISR_RSEL_1.SelectedIndex = regParam.afe_ds1CHisr_rsel_1_[dsad1_sel_ch].sel_;
                 CB_AFE_DS10ISR_RSEL_2_3.SelectedIndex = regParam.afe_ds1CHisr_rsel_2_3_[dsad1_sel_ch].sel_;
+
+                g_MainWindow.InitializeComplete = complete;
+                if (complete)
+                {
+                    UpdateView();
+                }
                 UpdateVRefDSAD1();
 
                 //ツールチップ更新

@@ -304,9 +304,7 @@ namespace BELNONIA
         }
 
         /// <summary>
-        /// Register-to-controls direction. The temperature-enable bit in the operation control
-        /// register and the temperature-sensor select bits are read in SetReg but not written back
-        /// here.
+        /// Register-to-controls direction, the reverse of SetReg.
         /// </summary>
         public void SetParam(RegParam r)
         {
@@ -316,6 +314,7 @@ namespace BELNONIA
             afe_opcr.SetCb(r.afe_opcr_vrefen_);
             afe_opcr.SetCb(r.afe_opcr_dsad0_en_);
             afe_opcr.SetCb(r.afe_opcr_dsad1_en_);
+            afe_opcr.SetCb(r.afe_opcr_temps_en_);
 
             afe_vbosr.SetCb(r.afe_vbosr_vbiasen0_);
             afe_vbosr.SetCb(r.afe_vbosr_vbiasen1_);
