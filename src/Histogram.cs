@@ -48,8 +48,9 @@ namespace BELNONIA
             if (sampleDataCh.sampleCount[ch % 6] == 0)
                 return;
 
-            // Counts only the sample range shown in the waveform view for this channel.
-            for (int i = waveCtrl.DispMinIdx[ch]; i < waveCtrl.DispMaxIdx[ch]; i++)
+            // Counts the sample range shown in the waveform view for this channel, both ends
+            // included.
+            for (int i = waveCtrl.DispMinIdx[ch]; i <= waveCtrl.DispMaxIdx[ch]; i++)
             {
                 int sample = sampleDataCh.GetSample(i, ch % 6);
                 if (appParam.Histogram_X_MIN <= sample && sample <= appParam.Histogram_X_MAX)

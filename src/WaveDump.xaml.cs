@@ -199,7 +199,7 @@ namespace BELNONIA {
                         OVF = "";
                         ERR = "";
                         
-                        uint w = sampleData.Channel[waveCtrl.adcno].sample[i];
+                        uint w = sampleData.Channel[waveCtrl.adcno].sample[i + sampleData.Channel[waveCtrl.adcno].ch_offset[waveCtrl.ch]];
                         time = sampleData.Channel[waveCtrl.adcno].Index2msec(i, waveCtrl.ch);
                         Data = sampleData.Channel[waveCtrl.adcno].GetSample(i, waveCtrl.ch);
                         // Bit 24 of the raw sample word marks overflow, bit 25 marks an error.
@@ -261,7 +261,7 @@ namespace BELNONIA {
                 char ERR = ' ';
                 
                 if (i < waveCtrl.DataCnt) {
-                    uint w = sampleData.Channel[waveCtrl.adcno].sample[(int)i];
+                    uint w = sampleData.Channel[waveCtrl.adcno].sample[i + sampleData.Channel[waveCtrl.adcno].ch_offset[waveCtrl.ch]];
                     double time = sampleData.Channel[waveCtrl.adcno].Index2msec((int)i, waveCtrl.ch);
                     int data = sampleData.Channel[waveCtrl.adcno].GetSample((int)i, waveCtrl.ch);
                     

@@ -59,6 +59,11 @@ namespace BELNONIA
             // Checkboxes start disabled; UpdateChkCHCtrl or UpdateCHCtrl enable the ones whose
             // channel can show a waveform.
             InitCheckBox();
+
+            txtTimeTop.CheckFunc = TxtTimeTopCheck;
+            txtTimeWidth.CheckFunc = TxtTimeWidthCheck;
+            txtYAxisSMax.CheckFunc = TxtYAxisSMaxCheck;
+            txtYAxisSMin.CheckFunc = TxtYAxisSMinCheck;
         }
         /// <summary>
         /// チェックボックス イベント設定
