@@ -38,6 +38,15 @@ namespace BELNONIA
 
             SetComboBoxItems();
 
+            txtOutputSampleRate.CheckFunc = TxtOutputSampleRateCheck;
+            txtRatio.CheckFunc = TxtRatioCheck;
+            txtGCR0.CheckFunc = TxtGCR0Check;
+            txtOFCR0.CheckFunc = TxtOFCR0Check;
+            txtMinH.CheckFunc = TxtMinHCheck;
+            txtMaxH.CheckFunc = TxtMaxHCheck;
+            txtMinV.CheckFunc = TxtMinVCheck;
+            txtMaxV.CheckFunc = TxtMaxVCheck;
+
             // This assignment may raise the selection handler. The InitializeComplete gate keeps
             // it from touching sinc4tab this early.
             this.cmbADCNo.SelectedIndex = ADCNo;
@@ -55,6 +64,8 @@ namespace BELNONIA
                 ADCNo = cmb_no / 6;
                 ch = cmb_no % 6;
 
+                // The chosen channel's registers are loaded into the edit values it shows.
+                g_MainWindow.sinc4tab.GetRegisterValue(ADCNo);
                 g_MainWindow.sinc4tab.UpdateSinc4();
             }
  
