@@ -44,6 +44,12 @@ namespace BELNONIA
             applicationCtrl.DispMaxIdx[0] = 0;
 
             InitCheckBox();
+
+            txtSampleTop.CheckFunc = TxtSampleTopCheck;
+            txtSampleWidth.CheckFunc = TxtSampleWidthCheck;
+            txtYAxisSMax.CheckFunc = TxtYAxisSMaxCheck;
+            txtYAxisSMin.CheckFunc = TxtYAxisSMinCheck;
+            txtCommandValue.CheckFunc = TxtCommandValueCheck;
         }
 
         /*------------------------------------------------------*/
