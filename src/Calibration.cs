@@ -170,7 +170,7 @@ namespace BELNONIA
 
             // Gain correction from the two-point slope: 2^23 * gain * (v2 - v1) / vref / (d2 -
             // d1). Equal reference voltages or equal samples give zero or a division by zero,
-            // leaving an infinite or NaN result.
+            // leaving an infinite or NaN result, which marks the calibration failed below.
             Gcor = Math.Pow(2, 23) * gain * (v2 - v1) / vref / (d2 - d1);
             // Scales the correction by 2^22 to get the register value, so a Gcor of 1.0 becomes
             // 0x400000.
@@ -185,6 +185,11 @@ namespace BELNONIA
             System.Diagnostics.Trace.WriteLine(string.Format("GCR{0} {1}", chNo, GCR.ToString()));
             System.Diagnostics.Trace.WriteLine(string.Format("Ocor {0}", Ocor.ToString()));
             System.Diagnostics.Trace.WriteLine(string.Format("OFCR{0} {1}", chNo, OFCR.ToString()));
+
+            if (!Valid(Gcor) || !Valid(Ocor))
+            {
+                valid = false;
+            }
             
             // Only the low 24 bits can be held, so larger values mark the calibration as failed.
             if (GCR > 0xFFFFFF)

@@ -17,6 +17,7 @@ namespace BELNONIA
             InitializeComponent();
             InitDsadCombo();
             RefV1.Text = Calib.appParam.CalibrationRefVoltage1.ToString();
+            RefV1.CheckFunc = RefV1Check;
         }
 
         /// <summary>

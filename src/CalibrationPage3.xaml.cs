@@ -16,6 +16,7 @@ namespace BELNONIA
             InitializeComponent();
 
             RefV2.Text = Calib.appParam.CalibrationRefVoltage2.ToString();
+            RefV2.CheckFunc = RefV2Check;
         }
 
         /// <summary>
