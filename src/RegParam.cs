@@ -887,61 +887,32 @@ namespace BELNONIA
         /// </summary>
         public void UpdateVRef()
         {
-            // For each of the six channels of both converters, the reference voltage is
-            // derived from its reference-select field: 0 uses AVCC0, 1 uses 2.5 V when the
-            // internal reference is enabled (0 otherwise), 2 and 3 use the REF0 and REF1 pin
-            // differences. For example, REF1P 3.0 and REF1N 0.5 give 2.5.
             for (int i = 0; i < 6; i++)
             {
-                switch (afe_ds0CHisr_rsel_2_3_[i].sel_)
-                {
-                    case 0:
-                        dsad0CH_vref[i] = avcc0_;
-                        break;
-                    case 1:
-                        if (afe_opcr_vrefen_.sel_ == 1)
-                        {
-                            dsad0CH_vref[i] = 2.5;
-                        }
-                        else
-                        {
-                            dsad0CH_vref[i] = 0;
-                        }
-                        break;
-                    case 2:
-                        dsad0CH_vref[i] = ref0p_ - ref0n_;
-                        break;
-                    case 3:
-                        dsad0CH_vref[i] = ref1p_ - ref1n_;
-                        break;
-                }
-                switch (afe_ds1CHisr_rsel_2_3_[i].sel_)
-                {
-                    case 0:
-                        dsad1CH_vref[i] = avcc0_;
-                        // Here continue moves to the next channel, because this switch is the
-                        // last statement in the loop body.
-                        continue;
-                    case 1:
-                        if (afe_opcr_vrefen_.sel_ == 1)
-                        {
-                            dsad1CH_vref[i] = 2.5;
-                            continue;
-                        }
-                        else
-                        {
-                            dsad1CH_vref[i] = 0;
-                            continue;
-                        }
-                    case 2:
-                        dsad1CH_vref[i] = ref0p_ - ref0n_;
-                        continue;
-                    case 3:
-                        dsad1CH_vref[i] = ref1p_ - ref1n_;
-                        continue;
-                    default:
-                        continue;
-                }
+                dsad0CH_vref[i] = VRef(afe_ds0CHisr_rsel_2_3_[i].sel_, dsad0CH_vref[i]);
+                dsad1CH_vref[i] = VRef(afe_ds1CHisr_rsel_2_3_[i].sel_, dsad1CH_vref[i]);
+            }
+        }
+
+        /// <summary>
+        /// The reference voltage a reference-select field gives: 0 uses AVCC0, 1 uses 2.5 V when
+        /// the internal reference is enabled (0 otherwise), 2 and 3 use the REF0 and REF1 pin
+        /// differences. For example, REF1P 3.0 and REF1N 0.5 give 2.5. Any other value keeps vref.
+        /// </summary>
+        double VRef(int rsel, double vref)
+        {
+            switch (rsel)
+            {
+                case 0:
+                    return avcc0_;
+                case 1:
+                    return (afe_opcr_vrefen_.sel_ == 1) ? 2.5 : 0;
+                case 2:
+                    return ref0p_ - ref0n_;
+                case 3:
+                    return ref1p_ - ref1n_;
+                default:
+                    return vref;
             }
         }
     }
