@@ -727,6 +727,7 @@ namespace BELNONIA
             byte[] RxData = new byte[256];
             bool full = false;
             bool res = true;
+            Dispatcher caller = Dispatcher.FromThread(callerThread);
 
             timerReadTimeout.Stop();
             if (TransmissionTimeout > 2000)
@@ -759,7 +760,7 @@ namespace BELNONIA
                         State.SndCmd = false;
                         if (UpdateSndCmdBtn != null)
                         {
-                            Dispatcher.FromThread(callerThread)?.InvokeAsync(UpdateSndCmdBtn);
+                            caller?.InvokeAsync(UpdateSndCmdBtn);
                         }
                     }
                     continue;
@@ -782,7 +783,7 @@ namespace BELNONIA
                 {
                     full = true;
                     StopCmd();
-                    Dispatcher.FromThread(callerThread)?.InvokeAsync(FullAction);
+                    caller?.InvokeAsync(FullAction);
                 }
                 if (timerFlg[n])
                 {
@@ -790,7 +791,7 @@ namespace BELNONIA
                     c.sampleCount[i] = c.writeSampleCount[i];
                     if (c.updateAction != null)
                     {
-                        Dispatcher.FromThread(callerThread)?.InvokeAsync(c.updateAction);
+                        caller?.InvokeAsync(c.updateAction);
                     }
                 }
             }
