@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -49,36 +50,42 @@ namespace BELNONIA
 
 
       Stream stream = new FileStream(fname, FileMode.Create, FileAccess.Write, FileShare.None);
-      stream.Write(UUIDV4.ToByteArray(), 0, 16);
-      stream.Write(BitConverter.GetBytes(FileVersion), 0, 4);
-      stream.Write(Encoding.ASCII.GetBytes(StartUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
-      stream.Write(Encoding.ASCII.GetBytes(StopUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
-
-      // Update Channel List
-      channels = 0;
-      for (i = 0; i < (2 * 6); ++i)
+      try
       {
-        ch = i / 6;
-        chNo = i % 6;
-        if (Channel[ch].sampleCount[chNo] != 0)
+        stream.Write(UUIDV4.ToByteArray(), 0, 16);
+        stream.Write(BitConverter.GetBytes(FileVersion), 0, 4);
+        stream.Write(Encoding.ASCII.GetBytes(StartUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
+        stream.Write(Encoding.ASCII.GetBytes(StopUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
+
+        // Update Channel List
+        channels = 0;
+        for (i = 0; i < (2 * 6); ++i)
         {
-          chList[channels] = i; // store actual index
-          ++channels;
+          ch = i / 6;
+          chNo = i % 6;
+          if (Channel[ch].sampleCount[chNo] != 0)
+          {
+            chList[channels] = i; // store actual index
+            ++channels;
+          }
+        }
+
+        // write number of data chunks (actual measured progression)
+        stream.Write(BitConverter.GetBytes(channels), 0, 4);
+        for (i = 0; i < channels; ++i)
+        {
+          chNo = chList[i];
+          // Header here is the flat index, not the converter/channel pair used by SampleData.
+          stream.Write(BitConverter.GetBytes(chNo), 0, 4);
+          ch = chNo / 6;
+          chNo = chNo % 6;
+          Channel[ch].AppSave(stream, chNo, floatSps[chList[i]]);
         }
       }
-
-      // write number of data chunks (actual measured progression)
-      stream.Write(BitConverter.GetBytes(channels), 0, 4);
-      for (i = 0; i < channels; ++i)
+      finally
       {
-        chNo = chList[i];
-        // Header here is the flat index, not the converter/channel pair used by SampleData.
-        stream.Write(BitConverter.GetBytes(chNo), 0, 4);
-        ch = chNo / 6;
-        chNo = chNo % 6;
-        Channel[ch].AppSave(stream, chNo, floatSps[chList[i]]);
+        stream.Close();
       }
-      stream.Close();
     }
 
     public void Load(string fname)
@@ -90,83 +97,89 @@ namespace BELNONIA
       byte[] b = new byte[32];
       Stream stream = new FileStream(fname, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-      Clear();                          // Clear current sample
-
-      // uuid
-      stream.Read(b, 0, 16);
-      if (new Guid(b.Take<byte>(16).ToArray()) != UUIDV4)
+      try
       {
-        throw new Exception("uuid not match");
-      }
+        Clear();                          // Clear current sample
 
-      // FileVersion
-      stream.Read(b, 0, 4);
-      fver = BitConverter.ToUInt32(b, 0);
-      if (fver > FileVersion)
-      {
-        throw new Exception("FileVersion not match");
-      }
-
-      // Sample start time [UTC]
-      stream.Read(b, 0, UtcLen);
-      StartUtc = DateTime.Parse(Encoding.ASCII.GetString(b));
-      stream.Read(b, 0, UtcLen);
-      StopUtc = DateTime.Parse(Encoding.ASCII.GetString(b));
-
-      stream.Read(b, 0, 4);         // Number of valid data
-      channels = BitConverter.ToUInt32(b, 0);
-
-      if (channels > (2 * 6))
-      {
-        throw new Exception("channel number error");
-      }
-
-      Channel[0].InitOffset();
-      Channel[1].InitOffset();
-      for (i = 0; i < (2 * 6); ++i)
-      {
-        floatSps[i] = float.NaN;
-      }
-      // AppSpsFlag ends true only if at least one chunk loaded and every chunk had a rate.
-      State.AppSpsFlag = false;
-      if (channels > 0)
-      {
-        State.AppSpsFlag = true;
-      }
-      // State.App_Ch_checked is expected to hold at least 12 entries.
-      Array.Clear(State.App_Ch_checked, 0, (2 * 6));
-      for (i = 0; i < channels; ++i)
-      {
-        stream.Read(b, 0, 4);         // Load data's CH index
-        chNo = BitConverter.ToUInt32(b, 0);
-        if (chNo >= (2 * 6))
+        // uuid
+        stream.Read(b, 0, 16);
+        if (new Guid(b.Take<byte>(16).ToArray()) != UUIDV4)
         {
-          throw new Exception("channel No error");
+          throw new Exception("uuid not match");
         }
-        State.App_Ch_checked[chNo] = true;
-        chList[i] = (uint)chNo;
-        ch = chNo / 6;
-        chNo = chNo % 6;
-        Channel[ch].AppLoad(stream, chNo, fver, ref floatSps[chList[i]]);
-        if (float.IsNaN(floatSps[chList[i]]))
-        {
-          State.AppSpsFlag = false;
-        }
-        Channel[ch].ch_size[chNo] = (uint)Channel[ch].sampleCount[chNo];
 
-        // Update Offset
+        // FileVersion
+        stream.Read(b, 0, 4);
+        fver = BitConverter.ToUInt32(b, 0);
+        if (fver > FileVersion)
         {
-          uint c;
-          uint p;
-          for (uint j = (chList[i] + 1); j < (2 * 6); ++j)
+          throw new Exception("FileVersion not match");
+        }
+
+        // Sample start time [UTC]
+        stream.Read(b, 0, UtcLen);
+        StartUtc = DateTime.Parse(Encoding.ASCII.GetString(b), null, DateTimeStyles.AdjustToUniversal);
+        stream.Read(b, 0, UtcLen);
+        StopUtc = DateTime.Parse(Encoding.ASCII.GetString(b), null, DateTimeStyles.AdjustToUniversal);
+
+        stream.Read(b, 0, 4);         // Number of valid data
+        channels = BitConverter.ToUInt32(b, 0);
+
+        if (channels > (2 * 6))
+        {
+          throw new Exception("channel number error");
+        }
+
+        Channel[0].InitOffset();
+        Channel[1].InitOffset();
+        for (i = 0; i < (2 * 6); ++i)
+        {
+          floatSps[i] = float.NaN;
+        }
+        // AppSpsFlag ends true only if at least one chunk loaded and every chunk had a rate.
+        State.AppSpsFlag = false;
+        if (channels > 0)
+        {
+          State.AppSpsFlag = true;
+        }
+        // State.App_Ch_checked is expected to hold at least 12 entries.
+        Array.Clear(State.App_Ch_checked, 0, (2 * 6));
+        for (i = 0; i < channels; ++i)
+        {
+          stream.Read(b, 0, 4);         // Load data's CH index
+          chNo = BitConverter.ToUInt32(b, 0);
+          if (chNo >= (2 * 6))
           {
-            c = j / 6;
-            p = j % 6;
-            Channel[c].ch_offset[p] = Channel[ch].ch_offset[chNo] + Channel[ch].ch_size[chNo];
+            throw new Exception("channel No error");
+          }
+          State.App_Ch_checked[chNo] = true;
+          chList[i] = (uint)chNo;
+          ch = chNo / 6;
+          chNo = chNo % 6;
+          Channel[ch].AppLoad(stream, chNo, fver, ref floatSps[chList[i]]);
+          if (float.IsNaN(floatSps[chList[i]]))
+          {
+            State.AppSpsFlag = false;
+          }
+          Channel[ch].ch_size[chNo] = (uint)Channel[ch].sampleCount[chNo];
+
+          // Update Offset
+          {
+            uint c;
+            uint p;
+            for (uint j = (chList[i] + 1); j < (2 * 6); ++j)
+            {
+              c = j / 6;
+              p = j % 6;
+              Channel[c].ch_offset[p] = Channel[ch].ch_offset[chNo] + Channel[ch].ch_size[chNo];
+            }
           }
         }
       }
-      stream.Close();
+      finally
+      {
+        stream.Close();
+      }
     }
     public void Clear()
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -73,38 +74,44 @@ namespace BELNONIA
       // SampleDataCh.Save.
       uint chNo, ch, i;
       Stream stream = new FileStream(fname, FileMode.Create, FileAccess.Write, FileShare.None);
-      stream.Write(UUIDV4.ToByteArray(), 0, 16);
-      stream.Write(BitConverter.GetBytes(FileVersion), 0, 4);
-      stream.Write(Encoding.ASCII.GetBytes(StartUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
-      stream.Write(Encoding.ASCII.GetBytes(StopUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
-
-      // Update Channel List
-      channels = 0;
-      for (i = 0; i < 2 * 6; ++i)
+      try
       {
-        ch = i / 6;
-        chNo = i % 6;
-        // Only channels that have samples are written.
-        if (Channel[ch].sampleCount[chNo] != 0)
+        stream.Write(UUIDV4.ToByteArray(), 0, 16);
+        stream.Write(BitConverter.GetBytes(FileVersion), 0, 4);
+        stream.Write(Encoding.ASCII.GetBytes(StartUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
+        stream.Write(Encoding.ASCII.GetBytes(StopUtc.ToString(FmtRFC3339).PadRight(UtcLen)), 0, UtcLen);
+
+        // Update Channel List
+        channels = 0;
+        for (i = 0; i < 2 * 6; ++i)
         {
-          chList[channels] = i;     // store actual index
-          ++channels;
+          ch = i / 6;
+          chNo = i % 6;
+          // Only channels that have samples are written.
+          if (Channel[ch].sampleCount[chNo] != 0)
+          {
+            chList[channels] = i;     // store actual index
+            ++channels;
+          }
+        }
+
+        // write number of data chunks (actual measured progression)
+        stream.Write(BitConverter.GetBytes(channels), 0, 4);
+        for (i = 0; i < channels; ++i)
+        {
+          chNo = chList[i];
+          ch = chNo / 6;
+          chNo = chNo % 6;
+          // Version 2 header packs converter in the upper 16 bits and channel in the lower 16 bits.
+          uint index = (ch << 16) + chNo;
+          stream.Write(BitConverter.GetBytes(index), 0, 4);
+          Channel[ch].Save(stream, chNo);
         }
       }
-
-      // write number of data chunks (actual measured progression)
-      stream.Write(BitConverter.GetBytes(channels), 0, 4);
-      for (i = 0; i < channels; ++i)
+      finally
       {
-        chNo = chList[i];
-        ch = chNo / 6;
-        chNo = chNo % 6;
-        // Version 2 header packs converter in the upper 16 bits and channel in the lower 16 bits.
-        uint index = (ch << 16) + chNo;
-        stream.Write(BitConverter.GetBytes(index), 0, 4);
-        Channel[ch].Save(stream, chNo);
+        stream.Close();
       }
-      stream.Close();
     }
 
     /// <summary>
@@ -117,89 +124,95 @@ namespace BELNONIA
       byte[] b = new byte[32];
       Stream stream = new FileStream(fname, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-      // Clears counts and times before any check, so a failed load leaves the data empty.
-      Clear();                          // Clear current sample
-
-      stream.Read(b, 0, 16);
-
-      if (new Guid(b.Take<byte>(16).ToArray()) != UUIDV4)
+      try
       {
-        throw new Exception("uuid not match");
-      }
+        // Clears counts and times before any check, so a failed load leaves the data empty.
+        Clear();                          // Clear current sample
 
-      stream.Read(b, 0, 4);
-      // cntdone holds the file version; version 1 uses a different chunk header.
-      cntdone = BitConverter.ToUInt32(b, 0);
-      if (BitConverter.ToUInt32(b, 0) > FileVersion)
-      {
-        throw new Exception("FileVersion not match");
-      }
+        stream.Read(b, 0, 16);
 
-      // Both converter slots read the same 24 bytes; Guid read 16 into a 32-byte buffer, so parse
-      // sees at most 32 bytes of stale tail only beyond 24.
-      stream.Read(b, 0, UtcLen);
-      StartUtc = DateTime.Parse(Encoding.ASCII.GetString(b));
-      stream.Read(b, 0, UtcLen);
-      StopUtc = DateTime.Parse(Encoding.ASCII.GetString(b));
-
-      stream.Read(b, 0, 4);         // Number of data chunk
-      channels = BitConverter.ToUInt32(b, 0);
-
-      if (channels > 2 * 6)
-      {
-        throw new Exception("channel number error");
-      }
-
-      Channel[0].InitOffset();
-      Channel[1].InitOffset();
-      for (i = 0; i < channels; ++i)
-      {
-        uint index;
-        if (cntdone == 0x01)
+        if (new Guid(b.Take<byte>(16).ToArray()) != UUIDV4)
         {
-          stream.Read(b, 0, 4);         // Load dummy data's CH index
-          ch = BitConverter.ToUInt32(b, 0);
-          // Version 1 header: values above 5 are moved down by 5 and the channel is taken as 0.
-          if (ch > 5)
+          throw new Exception("uuid not match");
+        }
+
+        stream.Read(b, 0, 4);
+        // cntdone holds the file version; version 1 uses a different chunk header.
+        cntdone = BitConverter.ToUInt32(b, 0);
+        if (BitConverter.ToUInt32(b, 0) > FileVersion)
+        {
+          throw new Exception("FileVersion not match");
+        }
+
+        // Both converter slots read the same 24 bytes; Guid read 16 into a 32-byte buffer, so parse
+        // sees at most 32 bytes of stale tail only beyond 24.
+        stream.Read(b, 0, UtcLen);
+        StartUtc = DateTime.Parse(Encoding.ASCII.GetString(b), null, DateTimeStyles.AdjustToUniversal);
+        stream.Read(b, 0, UtcLen);
+        StopUtc = DateTime.Parse(Encoding.ASCII.GetString(b), null, DateTimeStyles.AdjustToUniversal);
+
+        stream.Read(b, 0, 4);         // Number of data chunk
+        channels = BitConverter.ToUInt32(b, 0);
+
+        if (channels > 2 * 6)
+        {
+          throw new Exception("channel number error");
+        }
+
+        Channel[0].InitOffset();
+        Channel[1].InitOffset();
+        for (i = 0; i < channels; ++i)
+        {
+          uint index;
+          if (cntdone == 0x01)
           {
-            ch -= 5;
+            stream.Read(b, 0, 4);         // Load dummy data's CH index
+            ch = BitConverter.ToUInt32(b, 0);
+            // Version 1 header: values above 5 are moved down by 5 and the channel is taken as 0.
+            if (ch > 5)
+            {
+              ch -= 5;
+            }
+            chNo = 0;
+            index = ch * 6 + chNo;
           }
-          chNo = 0;
-          index = ch * 6 + chNo;
-        }
-        else
-        {
-          stream.Read(b, 0, 4);         // Load data's CH index
-          uint tmp = BitConverter.ToUInt32(b, 0);
-          ch = tmp >> 16;
-          chNo = tmp & 0xFFFF;
-          index = ch * 6 + chNo;
-        }
-
-        // Checked before Channel[ch] is used, so ch stays 0 or 1.
-        if (index >= 2 * 6)
-        {
-          throw new Exception("channel No error");
-        }
-        chList[i] = index;
-        Channel[ch].Load(stream, chNo);
-        Channel[ch].ch_size[chNo] = (uint)Channel[ch].sampleCount[chNo];
-
-        // Update Offset
-        {
-          uint c;
-          uint p;
-          // Every later slot starts right after this one, so chunks must arrive in ascending index
-          // order to be packed end to end.
-          for (uint j = (index + 1); j < (2 * 6); ++j)
+          else
           {
-            c = j / 6;
-            p = j % 6;
-            Channel[c].ch_offset[p] = Channel[ch].ch_offset[chNo] + (uint)Channel[ch].sampleCount[chNo];
+            stream.Read(b, 0, 4);         // Load data's CH index
+            uint tmp = BitConverter.ToUInt32(b, 0);
+            ch = tmp >> 16;
+            chNo = tmp & 0xFFFF;
+            index = ch * 6 + chNo;
+          }
+
+          // Checked before Channel[ch] is used, so ch stays 0 or 1.
+          if (index >= 2 * 6)
+          {
+            throw new Exception("channel No error");
+          }
+          chList[i] = index;
+          Channel[ch].Load(stream, chNo);
+          Channel[ch].ch_size[chNo] = (uint)Channel[ch].sampleCount[chNo];
+
+          // Update Offset
+          {
+            uint c;
+            uint p;
+            // Every later slot starts right after this one, so chunks must arrive in ascending index
+            // order to be packed end to end.
+            for (uint j = (index + 1); j < (2 * 6); ++j)
+            {
+              c = j / 6;
+              p = j % 6;
+              Channel[c].ch_offset[p] = Channel[ch].ch_offset[chNo] + (uint)Channel[ch].sampleCount[chNo];
+            }
           }
         }
       }
-      stream.Close();
+      finally
+      {
+        stream.Close();
+      }
     }
 
     /// <summary>

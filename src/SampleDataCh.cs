@@ -162,7 +162,11 @@ namespace BELNONIA
       sampleCount[ch] = count;
       for (int i = 0; i < sampleCount[ch]; ++i)
       {
-        stream.Read(b, 0, 4);
+        // A file that ends early has no more samples to give.
+        if (stream.Read(b, 0, 4) != 4)
+        {
+          throw new Exception("sample data error");
+        }
         sample[i + ch_offset[ch]] = BitConverter.ToUInt32(b, 0);
       }
     }
@@ -261,7 +265,11 @@ namespace BELNONIA
       sampleCount[ch] = count;
       for (int i = 0; i < sampleCount[ch]; ++i)
       {
-        stream.Read(b, 0, 4);
+        // A file that ends early has no more samples to give.
+        if (stream.Read(b, 0, 4) != 4)
+        {
+          throw new Exception("sample data error");
+        }
         sample[i + ch_offset[ch]] = BitConverter.ToUInt32(b, 0);
       }
     }

@@ -42,11 +42,14 @@ namespace BELNONIA.Tests
                 app1.sample[40 + k] = (uint)BitConverter.ToInt32(BitConverter.GetBytes(word + k), 0);
             }
             appData.floatSps[8] = 12.5f;
+            DateTime start = new DateTime(2026, 12, 14, 7, 40, 49, DateTimeKind.Utc);
+            appData.StartUtc = start;
             string file = Path.GetTempFileName();
             appData.Save(file);
 
             appData.Clear();
-            appData.Load(file);
+            WaveformTests.InZone("America/New_York", () => appData.Load(file));
+            Assert.Equal(start, appData.StartUtc);
             Assert.Equal(3, app1.sampleCount[2]);
             Assert.Equal(0u, app1.ch_offset[2]);
             Assert.Equal(2.5f, BitConverter.ToSingle(BitConverter.GetBytes(app1.sample[1]), 0));
@@ -64,12 +67,15 @@ namespace BELNONIA.Tests
             Assert.True(float.IsNaN(appData.floatSps[8]));
             Assert.False(State.AppSpsFlag);
 
-            // Another UUID, a newer version, channel 12, a count past the buffer.
+            // Another UUID, a newer version, channel 12, a count past the buffer; each refused
+            // file is closed again, as the next case rewrites it.
+            string badFile = Path.GetTempFileName();
             foreach (KeyValuePair<int, uint> bad in new Dictionary<int, uint> { { 0, 0 }, { 16, 3 }, { 72, 12 }, { 80, 0x7FFFFFFF } })
             {
                 byte[] data = (byte[])good.Clone();
                 BitConverter.GetBytes(bad.Value).CopyTo(data, bad.Key);
-                Assert.Throws<Exception>(() => appData.Load(Write(data)));
+                File.WriteAllBytes(badFile, data);
+                Assert.Throws<Exception>(() => appData.Load(badFile));
             }
         }
 

@@ -48,12 +48,17 @@ namespace BELNONIA.Tests
             Record(3, 5, 3, 0xFFFFF0);
             Record(7, 8, 4, 0x800000);
             sampleData.Channel[0].sampleType[3] = SampleDataCh.SampleType.UNSIGNED24;
+            DateTime start = new DateTime(2026, 12, 14, 7, 40, 49, DateTimeKind.Utc);
+            sampleData.StartUtc = start;
+            sampleData.StopUtc = start.AddMinutes(5);
             string file = Path.GetTempFileName();
             sampleData.Save(file);
 
             sampleData.Clear();
             sampleData.Channel[0].InitType();
-            sampleData.Load(file);
+            InZone("Asia/Tokyo", () => sampleData.Load(file));
+            Assert.Equal(start, sampleData.StartUtc);
+            Assert.Equal(start.AddMinutes(5), sampleData.StopUtc);
 
             SampleDataCh dsad0 = sampleData.Channel[0];
             SampleDataCh dsad1 = sampleData.Channel[1];
@@ -66,14 +71,32 @@ namespace BELNONIA.Tests
             Assert.Equal(0x14, dsad0.GetSample(4, 0));
             Assert.Equal(-0x7FFFFD, dsad1.GetSample(3, 1));
 
+            // A refused file is closed again: the next case rewrites the same file.
             byte[] good = File.ReadAllBytes(file);
+            string badFile = Path.GetTempFileName();
             foreach (int at in new[] { 0, 16, 68 })
             {
                 byte[] bad = (byte[])good.Clone();
                 bad[at] = 13;       // another UUID, version 13, 13 channels
-                string badFile = Path.GetTempFileName();
                 File.WriteAllBytes(badFile, bad);
                 Assert.Throws<Exception>(() => sampleData.Load(badFile));
+            }
+        }
+
+        /// <summary>Runs act with the machine's time zone set to zone, then sets it back.</summary>
+        internal static void InZone(string zone, Action act)
+        {
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
             }
         }
 
