@@ -113,6 +113,9 @@ namespace BELNONIA
         /// </summary>
         public int Samp1End(bool f)     //コマンド送信後に実行する
         {
+            // Cancel closes the wizard while sampling; what the run reports then is not shown.
+            if (!IsVisible)
+                return 0;
             if (f != true)
             {
                 System.Windows.MessageBox.Show("TransmissionError", "Error", System.Windows.MessageBoxButton.OK);
@@ -214,6 +217,9 @@ namespace BELNONIA
         /// </summary>
         public int Samp2End(bool f)     //コマンド送信後に実行する
         {
+            // Cancel closes the wizard while sampling; what the run reports then is not shown.
+            if (!IsVisible)
+                return 0;
             if (f != true)
             {
                 System.Windows.MessageBox.Show("TransmissionError", "Error", System.Windows.MessageBoxButton.OK);

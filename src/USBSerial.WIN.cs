@@ -812,7 +812,7 @@ namespace BELNONIA
             
             callerThread = Thread.CurrentThread;
             // The current priority class is saved before the process is raised to realtime class
-            // (0x100), so the continuation can restore it when streaming ends.
+            // (0x100), so it is restored when streaming ends or the board refuses Run.
             priorityClass = UnsafeNativeMethods.GetPriorityClass(Process.GetCurrentProcess().SafeHandle);
             UnsafeNativeMethods.SetPriorityClass(Process.GetCurrentProcess().SafeHandle, REALTIME_PRIORITY_CLASS);
 
@@ -820,6 +820,7 @@ namespace BELNONIA
             // Result until the acknowledgement or a failure comes back.
             if (!Task.Run(() => { return RunCmd(); }).Result)
             {
+                UnsafeNativeMethods.SetPriorityClass(Process.GetCurrentProcess().SafeHandle, priorityClass);
                 Dispatcher.FromThread(callerThread).InvokeAsync(NackAction);
                 return null;
             }
@@ -997,6 +998,8 @@ namespace BELNONIA
                         return;
                     }
                 } while ((ch != (uint)expectCh) && (!stopRes));
+                // A stop reply before the channel's frame leaves no sample, so the run failed.
+                bool sampled = !stopRes;
                 if (stopRes)
                 {
                     State.Run = State.RunState.Stop;
@@ -1024,7 +1027,7 @@ namespace BELNONIA
                 }
                 DiscardBuffer();
 
-                System.Windows.Threading.Dispatcher.FromThread(th).Invoke(endFunc, true);
+                System.Windows.Threading.Dispatcher.FromThread(th).Invoke(endFunc, sampled);
 
             }, TokenSource.Token).ContinueWith(t =>
             {
@@ -1236,6 +1239,7 @@ namespace BELNONIA
 
             if (!Task.Run(() => { return RunCmd(); }).Result)
             {
+                UnsafeNativeMethods.SetPriorityClass(Process.GetCurrentProcess().SafeHandle, priorityClass);
                 Dispatcher.FromThread(callerThread).InvokeAsync(StopAction);
                 return null;
             }
