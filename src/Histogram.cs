@@ -31,9 +31,8 @@ namespace BELNONIA
         public void Clear()
         {
             freq = new int[appParam.Histogram_X_Bins];
-            // Adds 1 to the range when MIN and MAX have opposite signs, so a range running from -5
-            // to 5 maps onto the bins as 11 values.
-            scale = (double)appParam.Histogram_X_Bins / (appParam.Histogram_X_MAX - appParam.Histogram_X_MIN + (appParam.Histogram_X_MAX * appParam.Histogram_X_MIN < 0 ? 1 : 0));
+            // The bins split MIN to MAX evenly, as the view and the dump label them.
+            scale = (double)appParam.Histogram_X_Bins / (appParam.Histogram_X_MAX - appParam.Histogram_X_MIN);
             offset = appParam.Histogram_X_MIN;
             maxfreq = 0;
         }
