@@ -560,13 +560,13 @@ namespace BELNONIA
             }
             canvas2.Children.Clear();
 
-            // 描画領域作成
-            System.Drawing.Bitmap bitmap2 = new System.Drawing.Bitmap((int)canvas2.ActualWidth, (int)canvas2.ActualHeight);
-            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap2);
-
             // 画面サイズチェック
             if (applicationCtrl.planeWidth == 0) return;
             if (applicationCtrl.planeHeight == 0) return;
+
+            // 描画領域作成
+            System.Drawing.Bitmap bitmap2 = new System.Drawing.Bitmap((int)canvas2.ActualWidth, (int)canvas2.ActualHeight);
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap2);
 
 
             // サンプルデータを内部Channelデータに変換(配列に格納）
@@ -673,8 +673,8 @@ namespace BELNONIA
 
                 // 最後のサンプルの描画
                 {
-                    // X position from min
-                    i = applicationCtrl.DispMaxIdx[(int)ch];
+                    // X position from min; as in the loop, no further than the channel's last sample
+                    i = System.Math.Min(applicationCtrl.DispMaxIdx[(int)ch], appData.Channel[(int)cap].sampleCount[(int)smpl] - 1);
 
                     x = applicationCtrl.CntToX(i, (int)ch);
                     px2 = (float)(System.Math.Truncate(x));

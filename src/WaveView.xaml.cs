@@ -584,10 +584,6 @@ namespace BELNONIA
 
             int dsad_value = 0;
 
-            //Draw image object Bitmap(描画物)
-            var imageBitmap = new Bitmap((int)this.canvas2.ActualWidth, (int)this.canvas2.ActualHeight);
-            var canvasDrawings = Graphics.FromImage(imageBitmap);
-
             // 表示エリアチェック
             if (waveCtrl.planeWidth == 0 || waveCtrl.planeHeight == 0)
             {
@@ -599,6 +595,10 @@ namespace BELNONIA
             {
                 return;
             }
+
+            //Draw image object Bitmap(描画物)
+            var imageBitmap = new Bitmap((int)this.canvas2.ActualWidth, (int)this.canvas2.ActualHeight);
+            var canvasDrawings = Graphics.FromImage(imageBitmap);
 
             // turn-on SIP-Up signals for monitoring(6chのセットを2回対応)
             for (uint i = 0; i < 12; i++)
