@@ -118,6 +118,7 @@ namespace BELNONIA
                 numberBox.NumberUint = val;
             }
 
+            histogramTab?.UpdateHistogram();
             return true;
         }
 

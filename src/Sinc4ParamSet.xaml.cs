@@ -213,7 +213,8 @@ namespace BELNONIA
             else
             {
                 cmbAvgDataNum.IsEnabled = true;
-                g_DataNums = (int)(int.Parse(cmbAvgDataNum.SelectedValue.ToString()));
+                // With no count chosen, as while its list is replaced, 1 keeps the rate defined.
+                g_DataNums = (cmbAvgDataNum.SelectedIndex == -1) ? 1 : (int)(int.Parse(cmbAvgDataNum.SelectedValue.ToString()));
             }
         }
 

@@ -307,7 +307,7 @@ namespace BELNONIA
                 {
                     appParam.Y_MAX = numBox.NumberInt + waveCtrl.grid_no_y;
                 }
-                else if ((appParam.Y_MAX - numBox.NumberInt) % waveCtrl.grid_no_y != 0)
+                else if (waveCtrl.grid_no_y != 0 && (appParam.Y_MAX - numBox.NumberInt) % waveCtrl.grid_no_y != 0)
                 {
                     int div = appParam.Y_MAX - numBox.NumberInt;
                     // Rounds the span to the nearest multiple of 10 (e.g. 1234 becomes 1230, 1235
@@ -346,7 +346,7 @@ namespace BELNONIA
                 {
                     appParam.Y_MIN = numBox.NumberInt - waveCtrl.grid_no_y;
                 }
-                else if ((numBox.NumberInt - appParam.Y_MIN) % waveCtrl.grid_no_y != 0)
+                else if (waveCtrl.grid_no_y != 0 && (numBox.NumberInt - appParam.Y_MIN) % waveCtrl.grid_no_y != 0)
                 {
                     int div_ = numBox.NumberInt - appParam.Y_MIN;
                     div_ = (div_ + 5) / 10 * 10;
