@@ -180,8 +180,9 @@ namespace BELNONIA
             Point clickPoint;
             clickPoint = e.GetPosition(listView);
             idx = GetIdx(clickPoint.Y);
-            // GetIdx returns -1 for a click on the header, which selects the row above the top
-            // one.
+            // GetIdx returns -1 for a click on the header; it is left to the header and selects
+            // nothing.
+            if (idx < 0) return;
             int data_index = (int)scrollApplicationDump.Value + idx;
             SelectItem(data_index);
             e.Handled = true;

@@ -318,8 +318,10 @@ namespace BELNONIA
             try
             {
                 calibration.ShowDialog();
-            }catch
+            }catch (Exception ex)
             {
+                System.Diagnostics.Trace.WriteLine(ex.Message);
+                MessageBox.Show("Calibration Fail", "Error", MessageBoxButton.OK);
                 calibration.Close();
             }
         }

@@ -153,9 +153,9 @@ namespace BELNONIA {
             int DataIdx;
 
             Point p = e.GetPosition(listView);
-            // A click on the header gives -1, which becomes the data index one above the first
-            // shown row.
+            // A click on the header gives -1; it is left to the header and selects nothing.
             idx = GetIdx(p.Y);
+            if (idx < 0) return;
 
             DataIdx = (int)scrollWaveDump.Value + idx;
             SelectItem(DataIdx);

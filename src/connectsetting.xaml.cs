@@ -41,7 +41,8 @@ namespace BELNONIA
       ManagementClass mc = new ManagementClass("Win32_PnPEntity");
 
       // PnPEntityからデバイス情報を取得する
-      foreach (ManagementBaseObject mo in mc.GetInstances())
+      ManagementObjectCollection instances = mc.GetInstances();
+      foreach (ManagementBaseObject mo in instances)
       {
         // Each WMI object is disposed as soon as its caption has been read.
         using (mo)
@@ -60,6 +61,8 @@ namespace BELNONIA
           }
         }
       }
+      instances.Dispose();
+      mc.Dispose();
       ED_BAUDRATE.Text = appParam.BaudRate.ToString();
     }
 
