@@ -153,7 +153,7 @@ namespace BELNONIA
             throw new Exception("channel No error");
           }
           State.App_Ch_checked[chNo] = true;
-          chList[i] = (uint)chNo;
+          chList[i] = chNo;
           ch = chNo / 6;
           chNo = chNo % 6;
           Channel[ch].AppLoad(stream, chNo, fver, ref floatSps[chList[i]]);

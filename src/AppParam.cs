@@ -177,7 +177,7 @@ namespace BELNONIA
             // histogram
             inifile.Set("HistoGram", "X_MIN", Histogram_X_MIN);
             inifile.Set("HistoGram", "Y_MAX", Histogram_X_MAX);
-            inifile.Set("HistoGram", "Bins", (float)Histogram_X_Bins);
+            inifile.Set("HistoGram", "Bins", Histogram_X_Bins);
 
             // Register
             inifile.Set("Register", "filename", RegFileName, true);

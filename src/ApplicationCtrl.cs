@@ -75,7 +75,7 @@ namespace BELNONIA
                 // 20.
                 if (State.AppSpsFlag) // サンプリング時間
 				{
-					double worksps = (float)appData.floatSps[i] / 1000.0f;            //!< サンプリング周期(ms)
+					double worksps = appData.floatSps[i] / 1000.0f;            //!< サンプリング周期(ms)
 					
                     minTime = X_TimeMin * worksps;
 					maxTime = X_TimeMax * worksps;
@@ -123,7 +123,7 @@ namespace BELNONIA
 			{
 				// The same ms-to-count scaling as UpdateDispIdx, so the X mapping matches the
 				// index range.
-				double worksps = (float)appData.floatSps[ch] / 1000.0f;             //!< サンプリング周期(ms)
+				double worksps = appData.floatSps[ch] / 1000.0f;             //!< サンプリング周期(ms)
 
 				minTime = X_TimeMin * worksps;   
 				maxTime = X_TimeMax * worksps;   
@@ -163,8 +163,8 @@ namespace BELNONIA
             {
                 // This inverts CntToX using the same scaling; x = 0 gives minTime and x =
                 // planeWidth gives minTime + timeWidth.
-                minTime = X_TimeMin * ((float)appData.floatSps[ch] / 1000.0f);             //!< サンプリング周期(ms)
-                timeWidth = TimeWidth * ((float)appData.floatSps[ch] / 1000.0f);  //!< サンプリング周期(ms)
+                minTime = X_TimeMin * (appData.floatSps[ch] / 1000.0f);             //!< サンプリング周期(ms)
+                timeWidth = TimeWidth * (appData.floatSps[ch] / 1000.0f);  //!< サンプリング周期(ms)
             }
             else
             {

@@ -72,7 +72,7 @@ namespace BELNONIA
                 // Stops at the last sample instead of wrapping.
                 currIndex = LastSelIndex + 1;
                 if (currIndex > applicationCtrl.DataCnt - 1)
-                    currIndex = (int)LastSelIndex;
+                    currIndex = LastSelIndex;
 
                 // If the target is already visible, only the selection changes. If it is one row
                 // past the view, it scrolls by one. Otherwise it jumps so the target becomes the
@@ -135,7 +135,7 @@ namespace BELNONIA
             {
                 scrollApplicationDump.Value = scrollApplicationDump.Maximum;
                 
-                currIndex = (int)applicationCtrl.DataCnt - 1;
+                currIndex = applicationCtrl.DataCnt - 1;
                 SelectItem(currIndex);
             }
             else if (e.Key == Key.Next)  // Page Down Keyの場合
@@ -311,7 +311,7 @@ namespace BELNONIA
             ApplicationDumpList list;
             // Builds up to 100 rows and stops at the end of the channel. Rows past the visible
             // page are filled but hidden.
-            for (long i = (long)value; i < value + 100; i++)
+            for (long i = value; i < value + 100; i++)
             {
                 if (i < appData.Channel[(int)Adcno].sampleCount[(int)Ch])
                 {
@@ -463,7 +463,7 @@ namespace BELNONIA
                 int Ch_12chs = int.Parse(((ComboBoxItem)combobox.Items[selIndex]).DataContext.ToString());
                 // DataCnt is replaced with the selected channel's sample count, which the scroll
                 // range and key handling depend on.
-                applicationCtrl.DataCnt = (int)appData.Channel[Ch_12chs / 6].sampleCount[Ch_12chs % 6];
+                applicationCtrl.DataCnt = appData.Channel[Ch_12chs / 6].sampleCount[Ch_12chs % 6];
 
                 UpdateScroll();
                 // Opens at the first sample shown on the graph for this channel.

@@ -242,8 +242,8 @@ namespace BELNONIA
             double h;
 
             // ラインの間隔
-            applicationCtrl.grid_no_w = applicationCtrl.planeWidth / (double)applicationCtrl.grid_no_x;
-            applicationCtrl.grid_no_h = applicationCtrl.planeHeight / (double)applicationCtrl.grid_no_y;
+            applicationCtrl.grid_no_w = applicationCtrl.planeWidth / applicationCtrl.grid_no_x;
+            applicationCtrl.grid_no_h = applicationCtrl.planeHeight / applicationCtrl.grid_no_y;
 
 
             // 背景の罫線

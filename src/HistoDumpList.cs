@@ -18,7 +18,7 @@ namespace BELNONIA
 
             List = new ObservableCollection<HistoDumpData>();
             // Rows follow the active channel's freq array; activeChannel must be 0 or more here.
-            for (int i = 0; i < histograms.Channel[(int)histograms.activeChannel].freq.Length; i++)
+            for (int i = 0; i < histograms.Channel[histograms.activeChannel].freq.Length; i++)
             {
                 double x = i;
                 List.Add(new HistoDumpData

@@ -20,7 +20,7 @@ namespace BELNONIA
 
             sampleData = ((App)App.Current).sampleData;
             histograms = ((App)App.Current).histograms;
-            appParam = (AppParam)((App)App.Current).appParam;
+            appParam = ((App)App.Current).appParam;
             g_MainWindow = (MainWindow)App.Current.MainWindow;
 
             // The boxes are seeded from saved parameters before the check callbacks are attached,

@@ -55,7 +55,7 @@ namespace BELNONIA
             if (histograms.Channel[ch].maxfreq == 0) return;
 
             // With an 800 px canvas and 200 bins, each bar is 4 px wide.
-            double width = canvas.ActualWidth / (double)appParam.Histogram_X_Bins;
+            double width = canvas.ActualWidth / appParam.Histogram_X_Bins;
             double margin = width > 3 ? 0 : 0;
 
             for (int i = 0; i < appParam.Histogram_X_Bins; i++)
@@ -65,7 +65,7 @@ namespace BELNONIA
 
                 // Assumes freq holds at least Histogram_X_Bins entries, which Reload is expected
                 // to size.
-                double height = ((double)histograms.Channel[ch].freq[i]) * canvas.ActualHeight / histograms.Channel[ch].maxfreq;
+                double height = histograms.Channel[ch].freq[i] * canvas.ActualHeight / histograms.Channel[ch].maxfreq;
 
                 rectangle.Fill = System.Windows.Media.Brushes.LawnGreen;
                 rectangle.StrokeThickness = 0;
@@ -145,7 +145,7 @@ namespace BELNONIA
             double scaleBeginX = appParam.Histogram_X_MIN;
             double widthPerGrid = canvas3.ActualWidth / appParam.Histogram_X_Bins;
             double c_per_grid = canvas3.ActualWidth / diff;
-            return ((double)idx) * (widthPerGrid / c_per_grid) + scaleBeginX + binRange / 2;
+            return idx * (widthPerGrid / c_per_grid) + scaleBeginX + binRange / 2;
         }
 
         int IdxToFreq(uint idx)

@@ -50,7 +50,7 @@ namespace BELNONIA {
 		{
 			long now;
 			QueryPerformanceCounter(out now);
-			double usec = (double)(now - pre) * 1000000.0 / freq;
+			double usec = (now - pre) * 1000000.0 / freq;
 			pre = now;
 			return usec;
 		}

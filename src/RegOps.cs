@@ -139,7 +139,7 @@ namespace BELNONIA
 
 		public void SetReg(CbCollection cb)
 		{
-			Val = (UInt32)Cb2Reg(cb);
+			Val = Cb2Reg(cb);
 		}
 
 		public uint SetReg(RegVal<uint> v)

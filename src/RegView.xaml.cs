@@ -1762,12 +1762,12 @@ namespace BELNONIA
         //-----------------------
         private void CB_DSAD0_CH_MouseEnter(object sender, MouseEventArgs e)
         {
-            ((RegTab)regTab).RegVal.LBL_AFE_DS00ISR.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_MR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_CR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_OSR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.Border_dsad0_gcr0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.Border_dsad0_ofcr0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_AFE_DS00ISR.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD0_MR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD0_CR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD0_OSR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.Border_dsad0_gcr0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.Border_dsad0_ofcr0.BorderBrush = new SolidColorBrush(Colors.Red);
         }
 
         /// <summary>
@@ -1776,12 +1776,12 @@ namespace BELNONIA
         /// </summary>
         private void CB_DSAD0_CH_MouseLeave(object sender, MouseEventArgs e)
         {
-            ((RegTab)regTab).RegVal.LBL_AFE_DS00ISR.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_MR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_CR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD0_OSR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.Border_dsad0_gcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.Border_dsad0_ofcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_AFE_DS00ISR.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD0_MR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD0_CR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD0_OSR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.Border_dsad0_gcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.Border_dsad0_ofcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
         }
 
         //-----------------------
@@ -1789,12 +1789,12 @@ namespace BELNONIA
         //-----------------------
         private void CB_DSAD1_CH_MouseEnter(object sender, MouseEventArgs e)
         {
-            ((RegTab)regTab).RegVal.LBL_AFE_DS10ISR.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_MR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_CR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_OSR0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.Border_dsad1_gcr0.BorderBrush = new SolidColorBrush(Colors.Red);
-            ((RegTab)regTab).RegVal.Border_dsad1_ofcr0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_AFE_DS10ISR.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD1_MR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD1_CR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.LBL_DSAD1_OSR0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.Border_dsad1_gcr0.BorderBrush = new SolidColorBrush(Colors.Red);
+            regTab.RegVal.Border_dsad1_ofcr0.BorderBrush = new SolidColorBrush(Colors.Red);
         }
 
         /// <summary>
@@ -1803,12 +1803,12 @@ namespace BELNONIA
         /// </summary>
         private void CB_DSAD1_CH_MouseLeave(object sender, MouseEventArgs e)
         {
-            ((RegTab)regTab).RegVal.LBL_AFE_DS10ISR.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_MR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_CR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.LBL_DSAD1_OSR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.Border_dsad1_gcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
-            ((RegTab)regTab).RegVal.Border_dsad1_ofcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_AFE_DS10ISR.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD1_MR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD1_CR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.LBL_DSAD1_OSR0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.Border_dsad1_gcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            regTab.RegVal.Border_dsad1_ofcr0.BorderBrush = new SolidColorBrush(Colors.Transparent);
         }
         #endregion
     }

@@ -153,9 +153,9 @@ namespace BELNONIA
       sampleType[ch] = (SampleType)BitConverter.ToInt32(b, 0);
       stream.Read(b, 0, 4);
       int count = BitConverter.ToInt32(b, 0);
-      // Rejects a count that would read past the shared array from this channel's offset; the long
-      // cast avoids uint overflow.
-      if (count < 0 || (long)ch_offset[ch] + count > sample.Length)
+      // Rejects a count that would read past the shared array from this channel's offset; uint
+      // plus int adds as long, so the sum cannot overflow.
+      if (count < 0 || ch_offset[ch] + count > sample.Length)
       {
         throw new Exception("sample count error");
       }
@@ -216,8 +216,8 @@ namespace BELNONIA
       else
       {
         // Multi-channel example: 128/4e6 + 4*64e-6 + 64e-6*(2-1) = 352 µs, about 2841 sps.
-        dwTemp = (double)128 / fMod     // Filterの出力周期
-                + ((double)4 * refCH)    // ch切替りの補正時間
+        dwTemp = 128 / fMod     // Filterの出力周期
+                + (4 * refCH)    // ch切替りの補正時間
                 + (refCH * (averageNum-1));     // 各種Regに設定されたAverage回数
         Sps[ch] = (1 / dwTemp);
 
@@ -258,7 +258,7 @@ namespace BELNONIA
 
       stream.Read(b, 0, 4);
       int count = BitConverter.ToInt32(b, 0);
-      if (count < 0 || (long)ch_offset[ch] + count > sample.Length)
+      if (count < 0 || ch_offset[ch] + count > sample.Length)
       {
         throw new Exception("sample count error");
       }

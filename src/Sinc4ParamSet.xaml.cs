@@ -117,7 +117,7 @@ namespace BELNONIA
             else
             {
                 uintValue += 8;
-                uintValue = (UInt32)(uintValue & 0xFFFFFFF0);
+                uintValue = uintValue & 0xFFFFFFF0;
             }
 
             // The box is rewritten so it always shows the value actually used, even when nothing
@@ -214,7 +214,7 @@ namespace BELNONIA
             {
                 cmbAvgDataNum.IsEnabled = true;
                 // With no count chosen, as while its list is replaced, 1 keeps the rate defined.
-                g_DataNums = (cmbAvgDataNum.SelectedIndex == -1) ? 1 : (int)(int.Parse(cmbAvgDataNum.SelectedValue.ToString()));
+                g_DataNums = (cmbAvgDataNum.SelectedIndex == -1) ? 1 : int.Parse(cmbAvgDataNum.SelectedValue.ToString());
             }
         }
 
@@ -251,7 +251,7 @@ namespace BELNONIA
                         }
                     }
 
-                    g_DataNums = (int)(int.Parse(cmbAvgDataNum.SelectedValue.ToString()));
+                    g_DataNums = int.Parse(cmbAvgDataNum.SelectedValue.ToString());
                 }
                 
                 DispOutSRate();
@@ -524,7 +524,7 @@ namespace BELNONIA
             }
             else
             {
-                g_DataNums = (int)(int.Parse(cmbAvgDataNum.SelectedValue.ToString()));
+                g_DataNums = int.Parse(cmbAvgDataNum.SelectedValue.ToString());
             }
         }
     }

@@ -276,7 +276,7 @@ namespace BELNONIA {
                     var item = new WaveDumpList() {
                         No = (int)i,
                         Time = time,
-                        Data = (int)data,
+                        Data = data,
                         OVF = OVF,
                         ERR = ERR
                     };

@@ -159,7 +159,7 @@ namespace BELNONIA
                     MinIdx = sampleData.Channel[waveCtrl.adcno].ch_offset[waveCtrl.ch];
                     // The index is widened to Int64 so offset plus position plus window start does
                     // not wrap in uint arithmetic.
-                    Vi[loop] = sampleData.Channel[waveCtrl.adcno].Sample2AD(sampleData.Channel[waveCtrl.adcno].sample[MinIdx + (Int64)loop + (Int64)waveCtrl.DispMinIdx[waveCtrl.Ch]], waveCtrl.ch);
+                    Vi[loop] = sampleData.Channel[waveCtrl.adcno].Sample2AD(sampleData.Channel[waveCtrl.adcno].sample[MinIdx + (Int64)loop + waveCtrl.DispMinIdx[waveCtrl.Ch]], waveCtrl.ch);
                 }
 
                 //++++++++++++++++++++
@@ -185,7 +185,7 @@ namespace BELNONIA
                 {
                     diff += Math.Pow((Vi[xi] - mean), 2);
                 }
-                sigma = Math.Sqrt(diff / (double)dispnum);
+                sigma = Math.Sqrt(diff / dispnum);
 
                 //++++++++++++++++++++
                 //有効分解能

@@ -186,10 +186,10 @@ namespace BELNONIA
                         {
                             index_value = index;
                             uint ch_offset = sampleData.Channel[dsad].ch_offset[ch];
-                            uint sample_data = (uint)sampleData.Channel[dsad].sample[index + ch_offset];
+                            uint sample_data = sampleData.Channel[dsad].sample[index + ch_offset];
                             dsad_value = sampleData.Channel[dsad].Sample2AD(sample_data, ch);
-                            volt = g_MainWindow.waveFormTab.WaveParamSet.AD2Volt((int)dsad_value, (uint)i);
-                            sample_x = sampleData.Channel[dsad].Index2msec((int)(index), ch);
+                            volt = g_MainWindow.waveFormTab.WaveParamSet.AD2Volt(dsad_value, (uint)i);
+                            sample_x = sampleData.Channel[dsad].Index2msec(index, ch);
                             // The cursor must be at or after the sample's time. If the found index
                             // lies to the right of the cursor, this channel is skipped.
                             if (offsetTime_ms < sample_x)
@@ -198,7 +198,7 @@ namespace BELNONIA
                             }
 
                             // 範囲内かどうか
-                            sample_y = waveCtrl.SampleToY((int)dsad_value);
+                            sample_y = waveCtrl.SampleToY(dsad_value);
                             // A channel is picked only when the cursor is within 2.5 pixels
                             // vertically of its sample point.
                             if (Math.Abs(CursorPoint.Y - sample_y) > 2.5)
@@ -343,20 +343,20 @@ namespace BELNONIA
         // X軸(時間)
         private void DrawScaleXTime()
         {
-            double time_min = (double)waveCtrl.X_TimeMin;
-            double time_max = (double)waveCtrl.X_TimeMax;
+            double time_min = waveCtrl.X_TimeMin;
+            double time_max = waveCtrl.X_TimeMax;
 
             if (time_min >= time_max)
             {
                 return;
             }
 
-            double interval = (time_max - time_min) / (double)waveCtrl.grid_no_x;
+            double interval = (time_max - time_min) / waveCtrl.grid_no_x;
             string label_text;
 
             for (int i = 0; i <= waveCtrl.grid_no_x; i++)
             {
-                label_text = (time_min + (double)i * interval).ToString("F");
+                label_text = (time_min + i * interval).ToString("F");
 
                 Label label_info = new Label
                 {
@@ -420,11 +420,11 @@ namespace BELNONIA
 
             string label_text;
 
-            double interval = (Volt_max - Volt_min) / (double)waveCtrl.grid_no_y;
+            double interval = (Volt_max - Volt_min) / waveCtrl.grid_no_y;
 
             for (int i = 0; i <= waveCtrl.grid_no_y; i++)
             {
-                label_text = (Volt_min + (double)i * interval).ToString("F8");
+                label_text = (Volt_min + i * interval).ToString("F8");
 
                 Label label_info = new Label
                 {
@@ -609,8 +609,8 @@ namespace BELNONIA
                 last_min_sample_y = float.NaN;
                 last_sample_y = float.NaN;
 
-                uint dsad = (uint)i / 6;
-                uint ch = (uint)i % 6;
+                uint dsad = i / 6;
+                uint ch = i % 6;
 
                 // Only false skips the channel. An indeterminate (null) check box is drawn,
                 // matching the hover test in Canvas3_MouseMove.
@@ -636,7 +636,7 @@ namespace BELNONIA
                 // columns 10, 10, 10 with Y values 40, 20, 60 give lines 40->20->60 at x = 10.
                 for (int index = waveCtrl.DispMinIdx[i]; index < waveCtrl.DispMaxIdx[i]; ++index)
                 {
-                    time_val_ms = sampleData.Channel[dsad].Index2msec((int)(index), ch);
+                    time_val_ms = sampleData.Channel[dsad].Index2msec(index, ch);
                     px = waveCtrl.MsecToX((double)(time_val_ms));
                     // Truncation, not rounding, decides which column a sample belongs to, so 10.9
                     // and 10.1 share column 10.
@@ -644,10 +644,10 @@ namespace BELNONIA
 
                     // サンプリングデータの取得
                     uint ch_offset = sampleData.Channel[dsad].ch_offset[ch];
-                    uint sample_data = (uint)sampleData.Channel[dsad].sample[index + ch_offset];
+                    uint sample_data = sampleData.Channel[dsad].sample[index + ch_offset];
                     dsad_value = sampleData.Channel[dsad].Sample2AD(sample_data, ch);
 
-                    sample_y = (float)waveCtrl.SampleToY((int)dsad_value);
+                    sample_y = (float)waveCtrl.SampleToY(dsad_value);
 
                     // 1ドット分のy座標を求める
                     if (x_floor != last_px){
@@ -731,15 +731,15 @@ namespace BELNONIA
 
                 // 最後の座標
                 int index2 = waveCtrl.DispMaxIdx[i];
-                time_val_ms = sampleData.Channel[dsad].Index2msec((int)(index2), ch);
+                time_val_ms = sampleData.Channel[dsad].Index2msec(index2, ch);
                 px = waveCtrl.MsecToX((double)(time_val_ms));
                 x_floor = (float)Math.Truncate(px);
                 // サンプリングデータの取得
                 uint ch_offset2 = sampleData.Channel[dsad].ch_offset[ch];
-                uint sample_data2 = (uint)sampleData.Channel[dsad].sample[index2 + ch_offset2];
+                uint sample_data2 = sampleData.Channel[dsad].sample[index2 + ch_offset2];
                 dsad_value = sampleData.Channel[dsad].Sample2AD(sample_data2, ch);
 
-                sample_y = (float)waveCtrl.SampleToY((int)dsad_value);
+                sample_y = (float)waveCtrl.SampleToY(dsad_value);
 
                 // 前回のドットの縦線を引く
                 if (!float.IsNaN(last_px))
@@ -803,7 +803,7 @@ namespace BELNONIA
                 draw_y = inter_y;
 
                 // 次のサンプル位置までの横線
-                time_val_ms = sampleData.Channel[dsad].Index2msec((int)(index2 + 1), ch);
+                time_val_ms = sampleData.Channel[dsad].Index2msec(index2 + 1, ch);
                 px = waveCtrl.MsecToX((double)(time_val_ms));
 
                 // キャンバスに収まるようにする

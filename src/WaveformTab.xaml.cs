@@ -211,7 +211,7 @@ public partial class WaveFormTab : UserControl
                         // Total_Time is the sum of sample periods of the present channels. For
                         // example, 1000 sps and 500 sps give 0.001 + 0.002 = 0.003 s, so ALLSPS is
                         // about 333.3.
-                        sampleData.Channel[0].Total_Time += (double)1 / sampleData.Channel[0].Sps[i];
+                        sampleData.Channel[0].Total_Time += 1 / sampleData.Channel[0].Sps[i];
                     }
                     else
                     {
@@ -220,7 +220,7 @@ public partial class WaveFormTab : UserControl
                     if (sampleData.Channel[1].sampleCount[i] != 0)
                     {
                         State.CanDSADCh_Waveform[i + 6] = true;
-                        sampleData.Channel[1].Total_Time += (double)1 / sampleData.Channel[1].Sps[i];
+                        sampleData.Channel[1].Total_Time += 1 / sampleData.Channel[1].Sps[i];
                     }
                     else
                     {
@@ -229,8 +229,8 @@ public partial class WaveFormTab : UserControl
                 }
                 // With no channels present this divides by zero and yields infinity, which the
                 // next two lines replace with 0.
-                sampleData.Channel[0].ALLSPS = (double)1 / sampleData.Channel[0].Total_Time;
-                sampleData.Channel[1].ALLSPS = (double)1 / sampleData.Channel[1].Total_Time;
+                sampleData.Channel[0].ALLSPS = 1 / sampleData.Channel[0].Total_Time;
+                sampleData.Channel[1].ALLSPS = 1 / sampleData.Channel[1].Total_Time;
                 if (sampleData.Channel[0].Total_Time == 0) sampleData.Channel[0].ALLSPS = 0;
                 if (sampleData.Channel[1].Total_Time == 0) sampleData.Channel[1].ALLSPS = 0;
                 Update_SumTime();
@@ -382,7 +382,7 @@ public partial class WaveFormTab : UserControl
         // 表示
         int intItem = dispCh;
         // Converter index is intItem / 6 and channel index is intItem % 6.
-        waveCtrl.DataCnt = (int)sampleData.Channel[intItem / 6].sampleCount[(intItem % 6)];
+        waveCtrl.DataCnt = sampleData.Channel[intItem / 6].sampleCount[(intItem % 6)];
         dlgDump.UpdateScroll();
         dlgDump.UpdateData((uint)(waveCtrl.DispMinIdx[waveCtrl.Ch]));
         dlgDump.Show();
@@ -557,11 +557,11 @@ public partial class WaveFormTab : UserControl
             {
                 if (isFirst == true)
                 {
-                    sampleData.Channel[ch_i].Sum_Time[ch_j] = (double)0;
+                    sampleData.Channel[ch_i].Sum_Time[ch_j] = 0;
                 }
                 else
                 {
-                    sum += (double)1000 / sampleData.Channel[ch_i].Sps[ch_j];
+                    sum += 1000 / sampleData.Channel[ch_i].Sps[ch_j];
                     sampleData.Channel[ch_i].Sum_Time[ch_j] = sum;
                 }
                 isFirst = false;
