@@ -73,7 +73,6 @@ namespace BELNONIA
             if (idx < 0)
                 return;
 
-            var obj = combo.Items.GetItemAt(idx);
             // The channel number is read back from DataContext, which holds the 0..11 index set
             // when the item was built.
             Calib.appParam.CalibrationChannel = int.Parse(((ComboBoxItem)combo.Items[idx]).DataContext.ToString());

@@ -170,7 +170,7 @@ namespace BELNONIA
                 uint start = XToIdx(CursorPoint.X - 2.5);
                 uint end = XToIdx(CursorPoint.X + 2.5);
 
-                int gridFreq = -1, freq = 0;
+                int gridFreq = -1;
                 double binValue = 0;
 
                 // Takes the first bin in the window that reaches at least as high as the pointer.

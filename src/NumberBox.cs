@@ -231,11 +231,9 @@ namespace BELNONIA
             int start = numberBox.SelectionStart;
             int slen = numberBox.SelectionLength;
             string w1 = numberBox.Text.Substring(0, start);
-            string ew = numberBox.SelectedText;
             string w2 = numberBox.Text.Substring(start + slen, len - (start + slen));
-            ew = eText;
             // Example: Text "12", caret at 1, no selection, eText "5" gives cc "152".
-            string cc = w1 + ew + w2;
+            string cc = w1 + eText + w2;
 
             if (eText == "-" && positiveFlg)
             {

@@ -152,11 +152,7 @@ namespace BELNONIA
 		/// </summary>
 		public uint SetReg(RegVal<int> v)
 		{
-			int i = v.val_;
-			uint tmp = (uint)i;
-
-			Val = (uint)i;
-			return tmp;
+			return Val = (uint)v.val_;
 		}
 
 		/// <summary>
@@ -172,10 +168,7 @@ namespace BELNONIA
 		/// </summary>
 		public int SetVal(RegVal<int> v)
 		{
-			uint tmp = Val;
-			int i = (int)tmp;
-
-			return (v.val_ = (int)tmp);
+			return v.val_ = (int)Val;
 		}
 		public void SetCb(CbCollection cb)
 		{

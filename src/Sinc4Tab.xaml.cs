@@ -170,7 +170,6 @@ namespace BELNONIA
         /// </summary>
         public void UpdateOperationBtn()
         {
-            int ch_12chs = sinc4paramSet.cmbADCNo.SelectedIndex;
             bool flg = true;
 
             // Applying or resetting registers is blocked while either acquisition or the

@@ -501,12 +501,12 @@ namespace BELNONIA
             {
                 throw new Exception("Read Length Error");
             }
-            else if (BitConverter.ToUInt32(RxBuf.ToArray(), 2) != reg.Addr)
+            else if (BitConverter.ToUInt32(RxBuf, 2) != reg.Addr)
             {
                 throw new Exception("Read Addr Error");
             }
 
-            rVal = BitConverter.ToUInt32(RxBuf.ToArray(), 6);
+            rVal = BitConverter.ToUInt32(RxBuf, 6);
             reg.SetVal(rVal);
         }
 
@@ -543,11 +543,11 @@ namespace BELNONIA
             {
                 throw new Exception("Wrie Length Error");
             }
-            else if (BitConverter.ToUInt32(RxBuf.ToArray(), 2) != reg.Addr)
+            else if (BitConverter.ToUInt32(RxBuf, 2) != reg.Addr)
             {
                 throw new Exception("Write Addr Error");
             }
-            else if (BitConverter.ToUInt32(RxBuf.ToArray(), 6) != val)
+            else if (BitConverter.ToUInt32(RxBuf, 6) != val)
             {
                 Trace.WriteLine("Write Verify Error");
             }
@@ -1351,8 +1351,8 @@ namespace BELNONIA
             {
                 throw new Exception("Read Length Error");
             }
-            id = BitConverter.ToUInt16(RxBuf.ToArray(), 2);
-            ver = BitConverter.ToUInt16(RxBuf.ToArray(), 4);
+            id = BitConverter.ToUInt16(RxBuf, 2);
+            ver = BitConverter.ToUInt16(RxBuf, 4);
         }
 
         float commandValue;

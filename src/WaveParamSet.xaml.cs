@@ -428,7 +428,6 @@ namespace BELNONIA
                     return;
                 }
 
-                var item = cmbADCNo.Items.GetItemAt(idx);
                 // The flat channel number is stored in each item's DataContext by
                 // UpdateCH_DropDownList, so the combo index and the channel number can differ when
                 // some channels are unavailable.
@@ -489,10 +488,9 @@ namespace BELNONIA
 
             if (oldDataIdx >= 0)
             {
-                var item = cmbADCNo.Items.GetItemAt(oldDataIdx);
                 oldCh = int.Parse(((ComboBoxItem)cmbADCNo.Items[oldDataIdx]).DataContext.ToString());
             }
-            int chNo, cmbIdx = 0;
+            int chNo;
             int newIdx = 0;
             // Clearing the items can raise SelectionChanged with index -1, which the handler
             // ignores.
@@ -527,7 +525,6 @@ namespace BELNONIA
                 {
                     oldDataIdx = 0;
                     cmbADCNo.SelectedIndex = oldDataIdx;
-                    var item = cmbADCNo.Items.GetItemAt(oldDataIdx);
                     oldCh = int.Parse(((ComboBoxItem)cmbADCNo.Items[oldDataIdx]).DataContext.ToString());
                 }
                 else
