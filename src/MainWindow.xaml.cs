@@ -200,7 +200,7 @@ namespace BELNONIA
                 }
                 sampleData.UpdateSPS();
 
-                rx23Reg.DSAD1and2_GCRmOFCRm_AllUncheck();
+                rx23Reg.DSAD0and1_GCRmOFCRm_AllUncheck();
 
                 rx23Reg.SetParam(regParam);
                 regtab.RegV.Param2View(); regtab.RegV.UpdateView();

@@ -257,7 +257,7 @@ namespace BELNONIA
 
 				// The GCRm/OFCRm selections are cleared after every file load, before the values
 				// reach the view.
-				rx23Reg.DSAD1and2_GCRmOFCRm_AllUncheck();
+				rx23Reg.DSAD0and1_GCRmOFCRm_AllUncheck();
 				rx23Reg.SetParam(((App)Application.Current).regParam);
 				RegV.Param2View();
 				RegV.UpdateView();

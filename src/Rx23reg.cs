@@ -877,7 +877,7 @@ namespace BELNONIA
         /// Clears every write-enable flag for the gain-correction and offset-correction registers
         /// on both converters.
         /// </summary>
-        public void DSAD1and2_GCRmOFCRm_AllUncheck()
+        public void DSAD0and1_GCRmOFCRm_AllUncheck()
         {
             uint i = 0;
             for(i = 0; i < 6; i++){
@@ -897,13 +897,13 @@ namespace BELNONIA
         {
             uint dsad = ch_12chs / 6;
             uint ch = ch_12chs % 6;
-            uint tagempsen;
+            uint isr;
             if(dsad == 0){
-                tagempsen = afe_ds0CHisr[ch].GetVal();
+                isr = afe_ds0CHisr[ch].GetVal();
             }else{
-                tagempsen = afe_ds1CHisr[ch].GetVal();
+                isr = afe_ds1CHisr[ch].GetVal();
             }
-            return (((tagempsen >> 15)&1) == 1);
+            return (((isr >> 15)&1) == 1);
         }
 
     }

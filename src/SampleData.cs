@@ -120,7 +120,7 @@ namespace BELNONIA
     /// <param name="fname"></param>
     public void Load(string fname)
     {
-      uint i, ch, chNo, cntdone;
+      uint i, ch, chNo, fver;
       byte[] b = new byte[32];
       Stream stream = new FileStream(fname, FileMode.Open, FileAccess.Read, FileShare.Read);
 
@@ -137,9 +137,9 @@ namespace BELNONIA
         }
 
         stream.Read(b, 0, 4);
-        // cntdone holds the file version; version 1 uses a different chunk header.
-        cntdone = BitConverter.ToUInt32(b, 0);
-        if (BitConverter.ToUInt32(b, 0) > FileVersion)
+        // Version 1 files use a different chunk header.
+        fver = BitConverter.ToUInt32(b, 0);
+        if (fver > FileVersion)
         {
           throw new Exception("FileVersion not match");
         }
@@ -164,7 +164,7 @@ namespace BELNONIA
         for (i = 0; i < channels; ++i)
         {
           uint index;
-          if (cntdone == 0x01)
+          if (fver == 0x01)
           {
             stream.Read(b, 0, 4);         // Load dummy data's CH index
             ch = BitConverter.ToUInt32(b, 0);

@@ -872,9 +872,9 @@ namespace BELNONIA
         {
             // CalibrationChannel 0-11 is split into converter unit (/6) and channel within the
             // unit (%6). For example, 8 gives unit 1, channel 2.
-            uint ch = (uint)appParam.CalibrationChannel / 6;
+            uint dsad = (uint)appParam.CalibrationChannel / 6;
             uint regCh = (uint)appParam.CalibrationChannel % 6;
-            uint ccrVal = 0;
+            uint mrVal = 0;
             // This sets bit 2 to 1 and the two-bit fields at 16 and 18 to 3. Every other bit of
             // the channel's mode value is kept.
             uint mkmr0(uint x)
@@ -885,7 +885,7 @@ namespace BELNONIA
                 return x;
             }
 
-            if (ch == RX23.DSAD0)
+            if (dsad == RX23.DSAD0)
             {
                 // Offset is set to 0 and gain to 0x00400000 so that the calibration sample is
                 // taken with those fixed settings in place of the channel's current values.
@@ -893,8 +893,8 @@ namespace BELNONIA
                 RegWrite(rx23Reg.dsad0_gcrCH[regCh], 0x00400000);
                 // The modified value is built from the register's cached value, so it depends on
                 // an earlier ReadRegs.
-                ccrVal = rx23Reg.dsad0_mrCH[regCh].GetVal();
-                RegWrite(rx23Reg.dsad0_mrCH[regCh], mkmr0(ccrVal));
+                mrVal = rx23Reg.dsad0_mrCH[regCh].GetVal();
+                RegWrite(rx23Reg.dsad0_mrCH[regCh], mkmr0(mrVal));
 
                 // In the six-bit field at bit 8, only the calibrated channel's bit is left clear.
                 // For example, regCh 2 gives 0x3b. ReadRegs treats a clear bit as an enabled
@@ -906,8 +906,8 @@ namespace BELNONIA
             {
                 RegWrite(rx23Reg.dsad1_ofcrCH[regCh], 0);
                 RegWrite(rx23Reg.dsad1_gcrCH[regCh], 0x00400000);
-                ccrVal = rx23Reg.dsad1_mrCH[regCh].GetVal();
-                RegWrite(rx23Reg.dsad1_mrCH[regCh], mkmr0(ccrVal));
+                mrVal = rx23Reg.dsad1_mrCH[regCh].GetVal();
+                RegWrite(rx23Reg.dsad1_mrCH[regCh], mkmr0(mrVal));
 
                 RegWrite(rx23Reg.dsad1_mr, BitOps.ReplaceBits(rx23Reg.dsad1_mr.GetVal(), 8, 6, ~(1 << (ushort)regCh)));
                 RegWrite(rx23Reg.dsad0_mr, BitOps.ReplaceBits(rx23Reg.dsad0_mr.GetVal(), 8, 6, 0x3f));
@@ -919,9 +919,9 @@ namespace BELNONIA
         /// </summary>
         public void RestoreCalibration()
         {
-            uint ch = (uint)appParam.CalibrationChannel / 6;
+            uint dsad = (uint)appParam.CalibrationChannel / 6;
             uint regCh = (uint)appParam.CalibrationChannel % 6;
-            if (ch == RX23.DSAD0)
+            if (dsad == RX23.DSAD0)
             {
                 RegWrite(rx23Reg.dsad0_ofcrCH[regCh], rx23Reg.dsad0_ofcrCH_val[regCh]);
                 RegWrite(rx23Reg.dsad0_gcrCH[regCh], rx23Reg.dsad0_gcrCH_val[regCh]);
