@@ -17,44 +17,44 @@ namespace BELNONIA
         public Reg32 afe_tc1r = new Reg32();
         public Reg32 afe_tc2r = new Reg32();
         public Reg8  afe_lswc = new Reg8();
-        public Reg16[] afe_ds0CHisr = new Reg16[6];
-        public Reg16[] afe_ds1CHisr = new Reg16[6];
+        public Reg16[] afe_ds0CHisr = new Reg16[MAX_CH_NO];
+        public Reg16[] afe_ds1CHisr = new Reg16[MAX_CH_NO];
         public Reg8 afe_exccr = new Reg8();
         public Reg16 afe_excosr = new Reg16();
         public Reg32 dsad0_ccr = new Reg32();
         public Reg32 dsad1_ccr = new Reg32();
         public Reg32 dsad0_mr = new Reg32();
         public Reg32 dsad1_mr = new Reg32();
-        public Reg32[] dsad0_mrCH = new Reg32[6];
-        public Reg32[] dsad1_mrCH = new Reg32[6];
+        public Reg32[] dsad0_mrCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad1_mrCH = new Reg32[MAX_CH_NO];
         /// <summary>
         /// These _val arrays and the _we flags are not set by any method of this class.
         /// </summary>
-        public UInt32[] dsad0_mrCH_val = new UInt32[6];
-        public UInt32[] dsad1_mrCH_val = new UInt32[6];
-        public Reg32[] dsad0_crCH = new Reg32[6];
-        public Reg32[] dsad1_crCH = new Reg32[6];
-        public Reg32[] dsad0_osrCH = new Reg32[6];
-        public Reg32[] dsad1_osrCH = new Reg32[6];
-        public UInt32[] dsad0_osrCH_val = new UInt32[6];
-        public UInt32[] dsad1_osrCH_val = new UInt32[6];
+        public UInt32[] dsad0_mrCH_val = new UInt32[MAX_CH_NO];
+        public UInt32[] dsad1_mrCH_val = new UInt32[MAX_CH_NO];
+        public Reg32[] dsad0_crCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad1_crCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad0_osrCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad1_osrCH = new Reg32[MAX_CH_NO];
+        public UInt32[] dsad0_osrCH_val = new UInt32[MAX_CH_NO];
+        public UInt32[] dsad1_osrCH_val = new UInt32[MAX_CH_NO];
 
-        public Reg32[] dsad0_gcrCH = new Reg32[6];
-        public Reg32[] dsad1_gcrCH = new Reg32[6];
-        public UInt32[] dsad0_gcrCH_val = new UInt32[6];
-        public UInt32[] dsad1_gcrCH_val = new UInt32[6];
-        public Reg32[] dsad0_ofcrCH = new Reg32[6];
-        public Reg32[] dsad1_ofcrCH = new Reg32[6];
+        public Reg32[] dsad0_gcrCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad1_gcrCH = new Reg32[MAX_CH_NO];
+        public UInt32[] dsad0_gcrCH_val = new UInt32[MAX_CH_NO];
+        public UInt32[] dsad1_gcrCH_val = new UInt32[MAX_CH_NO];
+        public Reg32[] dsad0_ofcrCH = new Reg32[MAX_CH_NO];
+        public Reg32[] dsad1_ofcrCH = new Reg32[MAX_CH_NO];
 
-        public UInt32[] dsad0_ofcrCH_val = new UInt32[6];
-        public UInt32[] dsad1_ofcrCH_val = new UInt32[6];
+        public UInt32[] dsad0_ofcrCH_val = new UInt32[MAX_CH_NO];
+        public UInt32[] dsad1_ofcrCH_val = new UInt32[MAX_CH_NO];
 
         public UInt32 afe_opcr_val;
 
-        public bool[] dsad0_gcrCH_we = new bool[6];
-        public bool[] dsad1_gcrCH_we = new bool[6];
-        public bool[] dsad0_ofcrCH_we = new bool[6];
-        public bool[] dsad1_ofcrCH_we = new bool[6];
+        public bool[] dsad0_gcrCH_we = new bool[MAX_CH_NO];
+        public bool[] dsad1_gcrCH_we = new bool[MAX_CH_NO];
+        public bool[] dsad0_ofcrCH_we = new bool[MAX_CH_NO];
+        public bool[] dsad1_ofcrCH_we = new bool[MAX_CH_NO];
 
         public UInt32 dsad0_mr_val;
         public UInt32 dsad1_mr_val;
@@ -69,12 +69,12 @@ namespace BELNONIA
 
         /// <summary>
         /// Every array element must be allocated here before SetReg, SetParam or Load touch it,
-        /// because new Reg16[6] and new Reg32[6] start out as null.
+        /// because new Reg16[MAX_CH_NO] and new Reg32[MAX_CH_NO] start out as null.
         /// </summary>
         public Rx23reg(RegParam regParam)
         {
             int i;
-            for (i = 0; i < 6; i++)
+            for (i = 0; i < MAX_CH_NO; i++)
             {
                 afe_ds0CHisr[i] = new Reg16();
                 afe_ds1CHisr[i] = new Reg16();
@@ -168,7 +168,7 @@ namespace BELNONIA
             afe_tc1r.Val = 0;
             afe_tc2r.Val = 0;
             afe_lswc.Val = 0;
-            for (i=0;i<6;i++)
+            for (i=0;i<MAX_CH_NO;i++)
             {
                 afe_ds0CHisr[i].Val = 0xFF;
                 afe_ds1CHisr[i].Val = 0xFF;
@@ -231,7 +231,7 @@ namespace BELNONIA
 
             int i;
 
-            for (i=0;i<6;i++)
+            for (i=0;i<MAX_CH_NO;i++)
             {
                 afe_ds0CHisr[i].SetReg(r.afe_ds0CHisr_nsel_[i]);
                 afe_ds0CHisr[i].SetReg(r.afe_ds0CHisr_psel_[i]);
@@ -267,7 +267,7 @@ namespace BELNONIA
             dsad1_mr.SetReg(r.dsad0_dsad1_mr_syncst_);
 
 
-            for (i=0;i<6;i++)
+            for (i=0;i<MAX_CH_NO;i++)
             {
                 dsad0_mrCH[i].SetReg(r.dsad0_mrCH_avdn_[i]);
                 dsad0_mrCH[i].SetReg(r.dsad0_mrCH_avmd_[i]);
@@ -335,7 +335,7 @@ namespace BELNONIA
 
             int i;
 
-            for (i = 0; i < 6; i++)
+            for (i = 0; i < MAX_CH_NO; i++)
             {
                 afe_ds0CHisr[i].SetCb(r.afe_ds0CHisr_nsel_[i]);
                 afe_ds0CHisr[i].SetCb(r.afe_ds0CHisr_psel_[i]);
@@ -365,7 +365,7 @@ namespace BELNONIA
             dsad0_mr.SetCb(r.dsad0_dsad1_mr_syncst_);
             dsad1_mr.SetCb(r.dsad0_dsad1_mr_syncst_);
 
-            for (i = 0; i < 6; i++)
+            for (i = 0; i < MAX_CH_NO; i++)
             {
                 dsad0_mrCH[i].SetCb(r.dsad0_mrCH_avdn_[i]);
                 dsad0_mrCH[i].SetCb(r.dsad0_mrCH_avmd_[i]);
@@ -880,7 +880,7 @@ namespace BELNONIA
         public void DSAD0and1_GCRmOFCRm_AllUncheck()
         {
             uint i = 0;
-            for(i = 0; i < 6; i++){
+            for(i = 0; i < MAX_CH_NO; i++){
                 dsad0_gcrCH_we[i] = false;
                 dsad0_ofcrCH_we[i] = false;
 
@@ -895,8 +895,8 @@ namespace BELNONIA
         /// </summary>
         public bool TempsFlag(uint ch_12chs)
         {
-            uint dsad = ch_12chs / 6;
-            uint ch = ch_12chs % 6;
+            uint dsad = ch_12chs / MAX_CH_NO;
+            uint ch = ch_12chs % MAX_CH_NO;
             uint isr;
             if(dsad == 0){
                 isr = afe_ds0CHisr[ch].GetVal();

@@ -25,7 +25,7 @@ namespace BELNONIA
         /// <summary>
         /// Twelve flags, one per channel: six per converter, converter 0 first.
         /// </summary>
-        private static bool[] DSAD_en = new bool[12];
+        private static bool[] DSAD_en = new bool[SystemDefine.Ch_12chs];
 
         public static bool ChkUpdate_flag = false;
 
@@ -41,14 +41,14 @@ namespace BELNONIA
 
         public static void ClearDSAD()
         {
-            Array.Clear(DSAD_en, 0, 12);
+            Array.Clear(DSAD_en, 0, SystemDefine.Ch_12chs);
         }
 
-        public static bool[] CanDSADCh_Waveform = new bool[12];
-        public static bool[] CanDSADCh_Waveform_conect = new bool[12];
+        public static bool[] CanDSADCh_Waveform = new bool[SystemDefine.Ch_12chs];
+        public static bool[] CanDSADCh_Waveform_conect = new bool[SystemDefine.Ch_12chs];
 
         public static bool CanAPP { get; set; }
-        private static bool[] App_en = new bool[12];
+        private static bool[] App_en = new bool[SystemDefine.Ch_12chs];
         public static bool[] CanAPPCh
         {
             get { return App_en; }
@@ -57,7 +57,7 @@ namespace BELNONIA
 
         public static void ClearApp()
         {
-            Array.Clear(App_en, 0, 12);
+            Array.Clear(App_en, 0, SystemDefine.Ch_12chs);
         }
 
         public static bool CanRead { get; set; }
@@ -71,8 +71,8 @@ namespace BELNONIA
         public static bool CanAppGetSps { get; set; }
         public static bool AppSpsFlag { get; set; }
 
-        public static bool[] Wave_Ch_cheked = new bool[12];
-        public static bool[] App_Ch_checked = new bool[12];
+        public static bool[] Wave_Ch_cheked = new bool[SystemDefine.Ch_12chs];
+        public static bool[] App_Ch_checked = new bool[SystemDefine.Ch_12chs];
 
         public static bool dsad0Ctrl = false;
         public static bool dsad1Ctrl = false;
