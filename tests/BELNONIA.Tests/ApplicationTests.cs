@@ -6,7 +6,7 @@ using Xunit;
 namespace BELNONIA.Tests
 {
     /// <summary>
-    /// The Application job through AppData and ApplicationCtrl as App joins them.
+    /// The Application tab through AppData and ApplicationCtrl as App joins them.
     /// </summary>
     public class ApplicationTests
     {

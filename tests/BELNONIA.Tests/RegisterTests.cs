@@ -6,7 +6,7 @@ using Xunit;
 namespace BELNONIA.Tests
 {
     /// <summary>
-    /// The Registers job: settings in RegParam encoded into the register image by Rx23reg.SetReg
+    /// The Registers tab: settings in RegParam encoded into the register image by Rx23reg.SetReg
     /// and decoded back by SetParam, as Set, Reset, Connect and Load join them.
     /// </summary>
     public class RegisterTests

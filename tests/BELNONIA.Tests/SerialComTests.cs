@@ -8,8 +8,8 @@ using Xunit;
 namespace BELNONIA.Tests
 {
     /// <summary>
-    /// The connect, register, run and command jobs through SerialCom, built as App builds it, with
-    /// the port pointed at the board stand-in.
+    /// Connect, register access, runs and command values through SerialCom, built as App builds
+    /// it, with the port pointed at the board stand-in.
     /// </summary>
     public class SerialComTests : IDisposable
     {

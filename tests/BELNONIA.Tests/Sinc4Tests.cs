@@ -3,7 +3,7 @@ using Xunit;
 namespace BELNONIA.Tests
 {
     /// <summary>
-    /// The SINC4 job rests on these: the ratio the tab edits and shows, and the channel's
+    /// The SINC4 tab rests on these: the ratio the tab edits and shows, and the channel's
     /// oversampling and averaging read from its registers.
     /// </summary>
     public class Sinc4Tests

@@ -5,7 +5,7 @@ using Xunit;
 namespace BELNONIA.Tests
 {
     /// <summary>
-    /// The WaveForm and Histogram jobs through SampleData, SampleDataCh, WaveCtrl and Histograms
+    /// The WaveForm and Histogram tabs through SampleData, SampleDataCh, WaveCtrl and Histograms
     /// as App joins them.
     /// </summary>
     public class WaveformTests
