@@ -56,10 +56,10 @@ namespace BELNONIA
                 {
                     // Clamped so that a sample exactly at MAX falls in the last bin and not past
                     // the array.
-                    int idex = Math.Min((int)((sample - offset) * scale), freq.Length - 1);
-                    freq[idex]++;
-                    if (freq[idex] > maxfreq)
-                        maxfreq = freq[idex];
+                    int idx = Math.Min((int)((sample - offset) * scale), freq.Length - 1);
+                    freq[idx]++;
+                    if (freq[idx] > maxfreq)
+                        maxfreq = freq[idx];
                 }
             }
 
